@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Utility;
+using static Utility;
 
 public static class EventStack
 {

@@ -1,9 +1,9 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using Utility;
+using static Utility;
 using System;
-using MachineManager;
+using static MachineManager;
 
 /// <summary>
 /// Per-frame mouse and keyboard state. Update must run once per frame, before anything reads the

@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using MachineManager;
+using static MachineManager;
 using Newtonsoft.Json;
 using static Utility;
 using System.IO;
 using System;
-using ItemManager;
+using static ItemManager;
 using System.Linq;
 using System.Collections;
 using TMPro;
@@ -856,7 +856,7 @@ public class LevelEditor : MonoBehaviour
         LevelEditorInfo.currentLevelBlueprint = levelBlueprint;
         LevelEditorInfo.currentName = levelName;
         LevelEditorInfo.currentPath = resourcePath;
-        LevelEditorInfo.folderPath = Path.GetDirectoryName(resourcePath);
+        LevelEditorInfo.folderPath = System.IO.Path.GetDirectoryName(resourcePath);
         LevelEditorInfo.returnSceneName = "LevelSelect";
         SceneManager.LoadScene("LevelEditor");
     }
@@ -905,13 +905,13 @@ public class LevelEditor : MonoBehaviour
         SaveLevel(); //any unsaved edits are captured in the file first
 
         // Write the level file under its new home - same JSON, new name.
-        Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(targetPath));
         Utility.SaveFileTo("json", LevelEditorInfo.currentLevelBlueprint.Serialize(), targetPath);
         RefreshResourceAsset(targetPath);
         // Point the editor state at the new home before capturing, so nothing
         // below can write the level's JSON back under its old name.
         LevelEditorInfo.currentPath = targetPath;
-        LevelEditorInfo.folderPath = Path.GetDirectoryName(targetPath);
+        LevelEditorInfo.folderPath = System.IO.Path.GetDirectoryName(targetPath);
         LevelEditorInfo.currentName = mainlineName;
         LevelEditorInfo.returnSceneName = "LevelSelect";
 
@@ -938,7 +938,7 @@ public class LevelEditor : MonoBehaviour
     // Drops invalid filename characters and whitespace.
     private static string SanitizeMainlineFilename(string displayName)
     {
-        var invalidChars = new HashSet<char>(Path.GetInvalidFileNameChars());
+        var invalidChars = new HashSet<char>(System.IO.Path.GetInvalidFileNameChars());
         // For example "My Level 2" becomes "MyLevel2". A name made only of spaces or invalid
         // characters becomes empty, and the caller rejects that.
         return new string(displayName.Where(c => !invalidChars.Contains(c) && !char.IsWhiteSpace(c)).ToArray());
@@ -1225,7 +1225,7 @@ public class LevelEditor : MonoBehaviour
         string outputPath = isMainline ? GetMainlineThumbnailPath() : GetScreenshotPath();
         if (isMainline)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(outputPath));
         }
 
         // These flags are reset before Gameplay loads so that scene resolves the level the normal

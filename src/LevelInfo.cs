@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using static MachineManager;
 using static IndependentManager;
 using System.Linq;
-using Utility;
+using static Utility;
 using UnityEngine.Events;
 
 public static class LevelInfo {
@@ -303,7 +303,7 @@ public static class LevelInfo {
                 // example, (2,5) and (4,3) share pool 7.
                 machineAt.GenerateConveyorScaleMatrices(
                         ConveyorScaleRenderer.GetPool(width + height),
-                        duringDrag: false);
+                        forceIsolated: false);
             }
         }
 
@@ -320,7 +320,7 @@ public static class LevelInfo {
             if (draggedMachine != null) {
                 draggedMachine.GenerateConveyorScaleMatrices(
                         ConveyorScaleRenderer.GetPool(draggedMachine.GetX() + draggedMachine.GetY()),
-                        duringDrag: true);
+                        forceIsolated: true);
             }
         }
 
@@ -449,10 +449,10 @@ public static class LevelInfo {
                 // Tiles alternate by the parity of x + y, so (0,0) uses Floor and (1,0) uses
                 // Floor2.
                 Material mat = (x + y) % 2 == 0 ? floor : floor2;
-                GameObject obj = Utility.Utility.CreateQuadGameObject("Floor Tile", mat);
+                GameObject obj = Utility.CreateQuadGameObject("Floor Tile", mat);
                 FlatColorIndexer.Apply(obj.GetComponent<Renderer>());
 
-                Vector3 w = Utility.Utility.GridToWorld(x, y);
+                Vector3 w = Utility.GridToWorld(x, y);
                 // Only the z depth is overridden, so the floor sits at a fixed depth behind the
                 // grid.
                 obj.transform.position = new Vector3(w.x, w.y, VoidFloorZDepth);
@@ -1024,7 +1024,7 @@ public static class LevelInfo {
             spriteRenderer.sprite = sprite;
             
             // Centers the sprite over its span. For example, x = 2 with width 3 centers on cell 3.
-            Vector3 worldPosition = Utility.Utility.GridToWorld(x + (width - 1) / 2, y + (height - 1) / 2);
+            Vector3 worldPosition = Utility.GridToWorld(x + (width - 1) / 2, y + (height - 1) / 2);
             // The small negative z draws the sprite just in front of objects at the same grid
             // depth.
             physicalSpriteObject.transform.position = worldPosition + new Vector3(0, 0, -.01f);

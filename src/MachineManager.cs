@@ -2131,7 +2131,7 @@ public static class MachineManager {
                 // (1.5,0) and the landing starts at (-0.5,0)·3 = (-1.5,0) from the target, which
                 // is the same world point.
                 arriving.SetStartPoint(arriving.GetStartPoint() * this.launchDistance);
-                arriving.SetSegmentVerticalAnimation(0, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_FALL : Utility.Path.VerticalAnimation.LINEAR);
+                arriving.SetSegmentVerticalAnimation(0, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_FALL : Utility.Path.VerticalAnimation.FLAT_LOW);
                 landed.UpdateVisualPosition();
             }
             return output;
@@ -2144,7 +2144,7 @@ public static class MachineManager {
             // Time points 0, 0.5, 1 and keyframes arc/2, arc, arc: the item finishes the flight by
             // mid-tick and sits on the target tile for the rest.
             Utility.Path landing = new(heldItem.GetOutputDirection().Flip(), heldItem.GetOutputDirection(), new float[] { 0, 0.5f, 1 }, new[] { arc / 2, arc, arc });
-            landing.SetSegmentVerticalAnimation(0, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_FALL : Utility.Path.VerticalAnimation.LINEAR);
+            landing.SetSegmentVerticalAnimation(0, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_FALL : Utility.Path.VerticalAnimation.FLAT_LOW);
             this.MakePassive(heldItem, landing);
         }
 
@@ -2338,7 +2338,7 @@ public static class MachineManager {
             // With distance 2 and direction (1,0) the end point is (1,0), halfway to the tile two
             // steps away.
             path.GetSegments()[segments].EndPoint = (Vector3) this.GetLaunchOffset(heldItem) / 2;
-            path.SetSegmentVerticalAnimation(segments, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_DEFAULT : Utility.Path.VerticalAnimation.LINEAR);
+            path.SetSegmentVerticalAnimation(segments, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_RISE : Utility.Path.VerticalAnimation.FLAT_LOW);
         }
 
 

@@ -78,7 +78,7 @@ public class OverlayManager : MonoBehaviour
 
         UIStateMachine.CloseAllOverlays();
         main.OnEnterNewLevel();
-        LevelInfo.LoadLevel(nextLevelID, isTimeTravelerLevel: false);
+        LevelInfo.LoadLevel(nextLevelID, timeTraveler: false);
         // Set so that returning to the map from the new level centres on that level.
         WorldLevelGraph.levelToFocusOnReturn = nextLevelID;
         EventStack.ResetStack();
@@ -87,7 +87,7 @@ public class OverlayManager : MonoBehaviour
     public void OnReplayLevelPressed()
     {
         // Replay always loads the normal mode, even after a time-traveler run.
-        LevelInfo.LoadLevel(Main.lastLoadedLevel, isTimeTravelerLevel: false);
+        LevelInfo.LoadLevel(Main.lastLoadedLevel, timeTraveler: false);
         main.OnEnterNewLevel();
         UIStateMachine.CloseAllOverlays();
     }

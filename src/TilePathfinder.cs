@@ -1,4 +1,4 @@
-using MachineManager;
+using static MachineManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -52,7 +52,7 @@ public partial class WorldLevelGraph : MonoBehaviour
             // Nodes off the main chain are labelled "?" rather than numbered.
             string label = mainChain.TryGetValue(node, out int position) ? position.ToString() : "?";
             node.SetLabel(label);
-            Level level = LevelInfo.LevelBlueprint.UnserializeLevel(node.levelID);
+            LevelInfo.LevelBlueprint level = LevelInfo.LevelBlueprint.UnserializeLevel(node.levelID);
             node.SetTitle(label, level?.name); // name is null only in case there is a missing level.
 
             string levelIDToName = LevelInfo.GetLevelName(node.levelID);
@@ -351,5 +351,23 @@ public partial class WorldLevelGraph : MonoBehaviour
             max = Vector3.Max(max, node.transform.position);
         }
         cameraPan.SetPanBounds(min, max);
+    }
+
+    /// The node at the edge of the player's progress: an unlocked, uncompleted node connected to
+    /// the start, on the main chain if any, else the furthest from the start. With nothing
+    /// completed it is the start node; null when no node qualifies.
+    private LevelNode FindFrontierNode()
+    {
+        // Checked first, so an all-levels-unlocked save still opens on the start node.
+        if (!nodes.Any(IsCompleted))
+            return nodes.FirstOrDefault(node => node.alwaysUnlocked);
+
+        Dictionary<LevelNode, int> hops = ComputeHopsFromStart();
+        Dictionary<LevelNode, int> mainChain = ComputeMainChainPositions(nodes);
+        return nodes
+            .Where(node => node.unlocked && !IsCompleted(node) && hops.ContainsKey(node))
+            .OrderByDescending(node => mainChain.ContainsKey(node))
+            .ThenByDescending(node => hops[node])
+            .FirstOrDefault();
     }
 }

@@ -1,0 +1,25 @@
+// Stand-in for the Unity engine (not the engine): LayerMask, a 32-bit layer mask (built-in layer names only).
+using System;
+
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        private static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        private int m_Mask;
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < s_Names.Length ? s_Names[layer] : "";
+        public static int NameToLayer(string layerName) { if (string.IsNullOrEmpty(layerName)) return -1; return Array.IndexOf(s_Names, layerName); }
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames) { int l = NameToLayer(n); if (l != -1) mask |= 1 << l; }
+            return mask;
+        }
+    }
+}

@@ -1,0 +1,146 @@
+// Stand-in for the Unity engine (not the engine): Vector3, a 3D float vector.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public struct Vector3 : IEquatable<Vector3>, IFormattable
+    {
+        public const float kEpsilon = 1e-5f;
+        public const float kEpsilonNormalSqrt = 1e-15f;
+        public float x, y, z;
+
+        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
+
+        public float this[int index]
+        {
+            get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
+            set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
+        }
+
+        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
+
+        public static Vector3 zero => new Vector3(0f, 0f, 0f);
+        public static Vector3 one => new Vector3(1f, 1f, 1f);
+        public static Vector3 up => new Vector3(0f, 1f, 0f);
+        public static Vector3 down => new Vector3(0f, -1f, 0f);
+        public static Vector3 left => new Vector3(-1f, 0f, 0f);
+        public static Vector3 right => new Vector3(1f, 0f, 0f);
+        public static Vector3 forward => new Vector3(0f, 0f, 1f);
+        public static Vector3 back => new Vector3(0f, 0f, -1f);
+        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
+
+        public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
+        public float sqrMagnitude => x * x + y * y + z * z;
+        public Vector3 normalized => Normalize(this);
+        public void Normalize() { this = Normalize(this); }
+        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
+
+        public static Vector3 Normalize(Vector3 value) { float m = Magnitude(value); return m > kEpsilon ? value / m : zero; }
+        public static float Magnitude(Vector3 v) => (float)Math.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z);
+        public static float SqrMagnitude(Vector3 v) => v.x * v.x + v.y * v.y + v.z * v.z;
+        public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
+        public static Vector3 Cross(Vector3 lhs, Vector3 rhs) => new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
+        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+        public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
+        {
+            float ma = a.magnitude, mb = b.magnitude;
+            if (ma < kEpsilon || mb < kEpsilon) return LerpUnclamped(a, b, t);
+            Vector3 na = a / ma, nb = b / mb;
+            float dot = Mathf.Clamp(Dot(na, nb), -1f, 1f);
+            if (dot > 1f - 1e-6f) return LerpUnclamped(a, b, t);
+            Vector3 rel = nb - na * dot;
+            if (rel.sqrMagnitude < 1e-12f) { rel = Cross(na, right); if (rel.sqrMagnitude < 1e-6f) rel = Cross(na, up); }
+            rel.Normalize();
+            float theta = (float)Math.Acos(dot) * t;
+            return (na * (float)Math.Cos(theta) + rel * (float)Math.Sin(theta)) * Mathf.LerpUnclamped(ma, mb, t);
+        }
+        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+        {
+            Vector3 d = target - current; float sq = d.sqrMagnitude;
+            if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
+            return current + d / (float)Math.Sqrt(sq) * maxDistanceDelta;
+        }
+        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+        {
+            float cm = current.magnitude, tm = target.magnitude;
+            if (cm < kEpsilon || tm < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+            Vector3 cn = current / cm, tn = target / tm;
+            float dot = Dot(cn, tn);
+            if (dot > 1f - kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+            Vector3 axis = dot < -1f + kEpsilon ? Cross(cn, Math.Abs(cn.x) < 0.9f ? right : up).normalized : Cross(cn, tn).normalized;
+            float angle = Math.Min(maxRadiansDelta, (float)Math.Acos(Mathf.Clamp(dot, -1f, 1f)));
+            float delta = tm - cm, mag = delta > 0 ? cm + Math.Min(delta, maxMagnitudeDelta) : cm - Math.Min(-delta, maxMagnitudeDelta);
+            return Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * cn * mag;
+        }
+        public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+        public static Vector3 Min(Vector3 lhs, Vector3 rhs) => new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
+        public static Vector3 Max(Vector3 lhs, Vector3 rhs) => new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
+        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
+        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+        {
+            float sq = Dot(onNormal, onNormal);
+            return sq < Mathf.Epsilon ? zero : onNormal * Dot(vector, onNormal) / sq;
+        }
+        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+        {
+            float sq = Dot(planeNormal, planeNormal);
+            return sq < Mathf.Epsilon ? vector : vector - planeNormal * Dot(vector, planeNormal) / sq;
+        }
+        public static float Angle(Vector3 from, Vector3 to)
+        {
+            float den = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+            if (den < kEpsilonNormalSqrt) return 0f;
+            return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / den, -1f, 1f)) * Mathf.Rad2Deg;
+        }
+        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) => Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
+        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+        {
+            float sq = vector.sqrMagnitude;
+            return sq > maxLength * maxLength ? vector / (float)Math.Sqrt(sq) * maxLength : vector;
+        }
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime) => SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed) => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Mathf.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime, x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            Vector3 change = current - target, originalTo = target;
+            float maxChange = maxSpeed * smoothTime, sq = change.sqrMagnitude;
+            if (sq > maxChange * maxChange) change = change / (float)Math.Sqrt(sq) * maxChange;
+            target = current - change;
+            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            Vector3 output = target + (change + temp) * exp;
+            if (Dot(originalTo - current, output - originalTo) > 0f) { output = originalTo; currentVelocity = (output - originalTo) / deltaTime; }
+            return output;
+        }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
+        public static bool operator ==(Vector3 lhs, Vector3 rhs) { float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y, dz = lhs.z - rhs.z; return dx * dx + dy * dy + dz * dz < 9.99999944e-11f; }
+        public static bool operator !=(Vector3 lhs, Vector3 rhs) => !(lhs == rhs);
+
+        public override bool Equals(object other) => other is Vector3 v && Equals(v);
+        public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format)) format = "F2";
+            formatProvider ??= CultureInfo.InvariantCulture.NumberFormat;
+            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ")";
+        }
+    }
+}

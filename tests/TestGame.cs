@@ -1,0 +1,49 @@
+// Starts the game in-process as the player does, on a fresh data folder (and, when asked, a copy of Assets).
+using System;
+using System.IO;
+using Player;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class TestGame
+{
+    public static readonly string RepoRoot = FindRoot();
+    static string FindRoot()
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            if (File.Exists(Path.Combine(dir.FullName, "Game.slnx"))) return dir.FullName;
+        throw new InvalidOperationException("repository root not found");
+    }
+
+    public static string NewTempDir()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    // A fresh engine and data folder; copyAssets for tests that write into Assets.
+    public static GamePlayer Start(string scene = "LevelSelect", bool copyAssets = false, string dataDir = null)
+    {
+        Engine.Reset();
+        string assets = Path.Combine(RepoRoot, "Assets");
+        if (copyAssets)
+        {
+            string copy = Path.Combine(NewTempDir(), "Assets");
+            CopyDir(assets, copy);
+            assets = copy;
+        }
+        var game = new GamePlayer(assets, dataDir ?? NewTempDir());
+        game.Start(scene);
+        return game;
+    }
+
+    static void CopyDir(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+        foreach (string d in Directory.GetDirectories(from)) CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+}
