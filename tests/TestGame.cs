@@ -1,6 +1,8 @@
 // Starts the game in-process as the player does, on a fresh data folder (and, when asked, a copy of Assets).
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -9,13 +11,7 @@ using Xunit;
 
 public static class TestGame
 {
-    public static readonly string RepoRoot = FindRoot();
-    static string FindRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            if (File.Exists(Path.Combine(dir.FullName, "Game.slnx"))) return dir.FullName;
-        throw new InvalidOperationException("repository root not found");
-    }
+    public static readonly string RepoRoot = Path.GetFullPath(typeof(TestGame).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value);
 
     public static string NewTempDir()
     {

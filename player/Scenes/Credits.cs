@@ -1,0 +1,10 @@
+// Scene Credits.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void Credits()
+        {
+        }
+    }
+}

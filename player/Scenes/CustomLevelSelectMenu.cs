@@ -1,0 +1,10 @@
+// Scene CustomLevelSelectMenu.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void CustomLevelSelectMenu()
+        {
+        }
+    }
+}

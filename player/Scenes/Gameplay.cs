@@ -1,0 +1,10 @@
+// Scene Gameplay.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void Gameplay()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Scene InfoScene.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void InfoScene()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Scene LevelEditor.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void LevelEditor()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Scene LevelSelect.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void LevelSelect()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Scene SettingsScene.
+namespace Player
+{
+    public static partial class SceneBuilders
+    {
+        static void SettingsScene()
+        {
+        }
+    }
+}
