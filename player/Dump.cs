@@ -55,6 +55,7 @@ namespace Player
                 case Dropdown d: return $" [dropdown {d.value}: {(d.value < d.options.Count ? d.options[d.value].text : "")}]";
                 case InputField f: return $" [input \"{f.text}\"]";
                 case TMPro.TMP_InputField f: return $" [input \"{f.text}\"]";
+                case CanvasGroup g when g.enabled && g.alpha < 1f: return string.Format(CultureInfo.InvariantCulture, " [group alpha {0:0.##}]", g.alpha);
                 case AudioSource a: return string.Format(CultureInfo.InvariantCulture, " [audio {0} volume {1:0.##}{2}]", N(a.clip), a.volume, a.isPlaying ? " playing" : "");
                 case Camera cam when cam.enabled: return cam.orthographic ? string.Format(CultureInfo.InvariantCulture, " [camera ortho size {0:0.##}]", cam.orthographicSize) : string.Format(CultureInfo.InvariantCulture, " [camera fov {0:0.##}]", cam.fieldOfView);
                 case MonoBehaviour m when !(m is UnityEngine.EventSystems.UIBehaviour) && m.GetType().Assembly == typeof(Main).Assembly: return $" <{m.GetType().Name}>";

@@ -23,7 +23,17 @@ namespace Player
         {
             SceneBuilders.RegisterAll();
             Engine.Start(firstScene, typeof(Main).Assembly);
+            SceneManager.sceneLoaded += (scene, mode) => sceneLoads++;
             Engine.Step();
+        }
+
+        int sceneLoads;
+        // One frame, and one more when it loaded a scene, so the new scene has run its first frame.
+        void Frame()
+        {
+            int before = sceneLoads;
+            Engine.Step();
+            if (sceneLoads != before) Engine.Step();
         }
 
         static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -37,9 +47,9 @@ namespace Player
             string[] args = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             switch (parts[0])
             {
-                case "frames": Engine.Steps(int.Parse(arg)); return "";
+                case "frames": for (int i = int.Parse(arg); i > 0; i--) Frame(); return "";
                 case "key":
-                    Input.PressKey(Key(arg)); Engine.Step(); Input.ReleaseKey(Key(arg)); return "";
+                    Input.PressKey(Key(arg)); Frame(); Input.ReleaseKey(Key(arg)); return "";
                 case "hold": Input.PressKey(Key(arg)); break;
                 case "release": Input.ReleaseKey(Key(arg)); break;
                 case "tile":
@@ -57,7 +67,7 @@ namespace Player
                 case "ui": EventSystem.PointAt(FindObject(arg)); break;
                 case "click": EventSystem.Click(FindObject(arg)); break;
                 case "set": Set(args[0], arg.Substring(args[0].Length).Trim()); break;
-                case "focus": Engine.SetFocus(arg != "off"); Engine.Step(); return "";
+                case "focus": Engine.SetFocus(arg != "off"); break;
                 case "add":
                     Type type = typeof(Main).Assembly.GetTypes().FirstOrDefault(t => t.Name == arg && typeof(Component).IsAssignableFrom(t))
                         ?? throw new ArgumentException($"no component type {arg}");
@@ -68,7 +78,7 @@ namespace Player
                 case "quit": Application.Quit(); return "";
                 default: throw new ArgumentException($"unknown command {parts[0]}");
             }
-            Engine.Step();
+            Frame();
             return "";
         }
 

@@ -82,7 +82,7 @@ public static class InputInfo
         if (Physics.Raycast(ray, out RaycastHit hit, 1000))
         {
             //Translate it into the first grid position clicked.
-            SetHoveredTile(new Vector3(hit.point.x + LevelInfo.GetCenteringWidth() / 2, hit.point.y + LevelInfo.GetCenteringHeight() / 2, 0));
+            SetHoveredTile(new Vector3(hit.point.x + LevelInfo.GetCenteringWidth() / 2f, hit.point.y + LevelInfo.GetCenteringHeight() / 2f, 0));
         }
 
         return hoveredTile;

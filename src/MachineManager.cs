@@ -1825,6 +1825,11 @@ public static class MachineManager {
             markerTransform.localPosition = new Vector3(0.25f, 0, -0.501f);
         }
 
+        // An item with no open side for its temperature (null output direction) stays in the sorter.
+        public override bool OutputToOutput(HeldItem heldItem) {
+            return heldItem.GetOutputDirection() != null && base.OutputToOutput(heldItem);
+        }
+
         // Save the sorting types as given.
         public override Dictionary<string, object> GenerateBlueprint() {
             Dictionary<string, object> blueprint = base.GenerateBlueprint();

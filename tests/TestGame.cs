@@ -24,6 +24,8 @@ public static class TestGame
     public static GamePlayer Start(string scene = "LevelSelect", bool copyAssets = false, string dataDir = null)
     {
         Engine.Reset();
+        // What a new process would start with: no progress read yet from the (new) data folder.
+        typeof(ProgressMeownager).GetField("progressCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         string assets = Path.Combine(RepoRoot, "Assets");
         if (copyAssets)
         {
