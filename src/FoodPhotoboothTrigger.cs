@@ -11,6 +11,10 @@ public class FoodPhotoboothTrigger : MonoBehaviour {
         "ItemArt"
     );
     
+    void Start() {
+        StartCoroutine(RunAndCleanUp(gameObject));
+    }
+
     /// <summary>
     /// Destroying the host after capture also removes this component and ends its coroutines.
     /// </summary>

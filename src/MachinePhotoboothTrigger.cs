@@ -10,6 +10,11 @@ public class MachinePhotoboothTrigger : MonoBehaviour
     /// </summary>
     private static readonly string OutputFolder = Path.Combine(Application.dataPath, "Resources", "2D", "MachineArt");
 
+    void Start()
+    {
+        StartCoroutine(RunAndCleanUp(gameObject));
+    }
+
     /// <summary>
     /// Runs the full capture and then destroys the host object.
     /// </summary>

@@ -12,6 +12,13 @@ public class MainlineThumbnailTrigger : MonoBehaviour
     /// </summary>
     private static readonly string OutputFolder = Path.Combine(Application.dataPath, "Resources", "Levels", "Thumbnails");
 
+    void Start()
+    {
+        // Kept across the level loads until RunAndCleanUp destroys it.
+        DontDestroyOnLoad(gameObject);
+        StartCoroutine(RunAndCleanUp(gameObject));
+    }
+
     IEnumerator RunAndCleanUp(GameObject host)
     {
         Debug.Log("MainlineThumbnailGenerator: Starting - capturing every mainline level's thumbnail to " + OutputFolder + "...");
