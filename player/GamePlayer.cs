@@ -94,6 +94,11 @@ namespace Player
         // An active object by name or path (Parent/Child), else an inactive one.
         public static GameObject FindObject(string name)
         {
+            // NAME#N: the Nth (from 1) active object of that name, in the order dump lists them.
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth))
+                return SceneManager.GetActiveScene().GetRootGameObjects().Concat(SceneManager.GetDontDestroyOnLoadRoots()).SelectMany(Listed)
+                    .Where(g => g.name == name.Substring(0, hash)).ElementAtOrDefault(nth - 1) ?? throw new ArgumentException($"no object {name}");
             GameObject found = GameObject.Find(name);
             if (found != null) return found;
             string leaf = name.Split('/').Last();
@@ -101,6 +106,8 @@ namespace Player
                 .Where(g => g.scene.IsValid()).FirstOrDefault(g => g.name == leaf && (leaf == name || PathOf(g).EndsWith(name)));
             return found ?? throw new ArgumentException($"no object named {name}");
         }
+        static System.Collections.Generic.IEnumerable<GameObject> Listed(GameObject go) => go.activeInHierarchy
+            ? go.transform.Cast<Transform>().SelectMany(t => Listed(t.gameObject)).Prepend(go) : Enumerable.Empty<GameObject>();
         public static string PathOf(GameObject go) => go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
 
         static void Set(string name, string value)

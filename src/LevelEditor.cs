@@ -361,7 +361,7 @@ public class LevelEditor : MonoBehaviour
                 }
 
                 /* Exit Case: already traversed */
-                if (bitmap[pos.x, pos.y])
+                if (bitmap[pos.y, pos.x])
                 {
                     return;
                 }
@@ -373,7 +373,7 @@ public class LevelEditor : MonoBehaviour
                 }
                 // The tile is marked visited before it is replaced. Otherwise neighbours would
                 // re-enter it once its type had changed.
-                bitmap[pos.x, pos.y] = true;
+                bitmap[pos.y, pos.x] = true;
 
                 /* Delete existing machine */
                 LevelInfo.RemoveMachine(pos);
