@@ -1,6 +1,7 @@
 // Scene Gameplay: the camera rig over the board and the floor the pointer's ray hits, Main, the overlays
 // (win, pause, settings) with OverlayManager, the side buttons LevelInfo wires, the backdrop and the car.
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 
 namespace Player
@@ -21,6 +22,11 @@ namespace Player
             cam.fieldOfView = 17.9f;
             rig.CameraPivotYaw = yaw;
             rig.CameraPivotPitch = pitch;
+            // Its post-processing: the outline, then the steam composite with its scale matched to the outline's (its tooltip).
+            var profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+            float outlineScale = profile.AddSettings<PostProcessOutline>().scale.value;
+            profile.AddSettings<SteamComposite>().outlineScale.Override(outlineScale);
+            cam.gameObject.AddComponent<PostProcessLayer>().profile = profile;
 
             // InputInfo turns the ray's hit on this floor (top face at z = 0, the board's plane) into a tile.
             Build.Obj("Floor", null, new Vector3(0f, 0f, 0.5f), typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(200f, 200f, 1f);

@@ -25,7 +25,7 @@ namespace UnityEngine
         static string Describe(object v) => v switch
         {
             Texture t => t ? "'" + t.name + "'" : "null",
-            Vector4[] a => $"Vector4[{a.Length}]",
+            Vector4[] a => $"Vector4[{a.Length}] ({a.Count(x => x != Vector4.zero)} set)",
             float[] a => $"float[{a.Length}]",
             null => "null",
             _ => v.ToString(),
@@ -63,6 +63,8 @@ namespace UnityEngine
         }
         // Stand-in only: the property name behind an id (for dumps).
         public static string NameOfID(int id) => names.TryGetValue(id, out string n) ? n : "#" + id;
+        // Stand-in only: the global properties set, for dumps.
+        public static string DescribeGlobals() => globals.ToString();
 
         public static void SetGlobalFloat(int nameID, float value) => globals.Set(nameID, value);
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
