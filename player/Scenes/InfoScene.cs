@@ -15,7 +15,9 @@ namespace Player
 
             Transform canvas = Build.Canvas().transform;
             GameObject panel = Build.Obj("InfoPanel", canvas, typeof(Image), typeof(AspectRatioScript));
-            ((RectTransform)panel.transform).sizeDelta = new Vector2(1600f, 900f);
+            // Authored off-centre and less wide than the screen: AspectRatioScript centres it and fits its height.
+            ((RectTransform)panel.transform).sizeDelta = new Vector2(1600f, 1000f);
+            MenuPlace(panel.transform, 200f, 100f);
             MenuPlace(Build.Label(panel.transform, "Title", "Info").transform, 0f, 380f);
             MenuPlace(Build.Label(panel.transform, "Body", "Lay conveyor belts so that every customer gets the food they ordered.").transform, 0f, 150f);
             string[] links = { "WebsiteButton", "Website", "https://example.com/", "CommunityButton", "Community", "https://example.com/community" };
@@ -27,7 +29,7 @@ namespace Player
                 link.gameObject.AddComponent<ButtonHoverScript>();
                 MenuPlace(link.transform, (i / 3 - 0.5f) * 260f, -150f);
             }
-            MenuPlace(Build.Button(panel.transform, "BackButton", "Back", utils.QuitAction).transform, 0f, -380f);
+            MenuPlace(Build.Button(panel.transform, "BackButton", "Back", utils.QuitAction).gameObject.AddComponent<ButtonHoverScript>().transform, 0f, -380f);
         }
     }
 }

@@ -1,4 +1,5 @@
 // Scene SettingsScene: the settings panel (Back returns to the map) and SideScreenUtils' unlock-all and delete-progress buttons.
+// The panel is the Gameplay overlay's, kept inactive as an overlay is; ActivateOnLoad shows it when the scene loads.
 using UnityEngine;
 
 namespace Player
@@ -11,9 +12,11 @@ namespace Player
             Build.EventSystem();
             var utils = Build.Obj("SideScreenUtils", null, typeof(SideScreenUtils)).GetComponent<SideScreenUtils>();
             Transform canvas = Build.Canvas().transform;
-            SettingsPanel(canvas, utils.QuitAction);
-            MenuPlace(Build.Button(canvas, "UnlockAllButton", "Unlock all levels", utils.UnlockAllLevelsAction).transform, 700f, -300f);
-            MenuPlace(Build.Button(canvas, "DeleteProgressButton", "Delete all progress", utils.DeleteAllProgressDataAction).transform, 700f, -400f);
+            GameObject panel = SettingsPanel(canvas, utils.QuitAction);
+            panel.SetActive(false);
+            panel.AddComponent<ActivateOnLoad>();
+            MenuPlace(Build.Button(canvas, "UnlockAllButton", "Unlock all levels", utils.UnlockAllLevelsAction).gameObject.AddComponent<ButtonHoverScript>().transform, 700f, -300f);
+            MenuPlace(Build.Button(canvas, "DeleteProgressButton", "Delete all progress", utils.DeleteAllProgressDataAction).gameObject.AddComponent<ButtonHoverScript>().transform, 700f, -400f);
         }
     }
 }

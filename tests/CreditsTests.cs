@@ -1,0 +1,64 @@
+// The menu music through the menu scenes, and the credits from the map's credits button to their end.
+using System.Globalization;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class CreditsTests
+{
+    static AudioSource MenuMusic() => GameObject.Find("MenuMusic")?.GetComponent<AudioSource>();
+
+    [Fact]
+    public void MenuMusicPlaysAtMasterTimesMusicInTheMenusAndFadesIntoTheRollingCreditsThatADoubleEscapeSkips()
+    {
+        var game = NewGame.Fresh();
+        game.Run("click SettingsButton");
+        Assert.Null(MenuMusic());
+        foreach (string command in new[] { "click TabAudioButton", "set MasterVolumeSlider 0.5", "set MusicVolumeSlider 0.6", "click BackButton" }) game.Run(command);
+        Assert.Contains("\nMenuMusic (0, 0, 0) [audio menu volume 0.3 playing]\n", game.Run("dump"));
+        AudioSource music = MenuMusic();
+        foreach (string command in new[] { "click CustomLevelsButton", "key Escape", "click InfoButton", "key Escape" })
+        {
+            game.Run(command);
+            Assert.True(MenuMusic() == music && music.isPlaying, $"music after {command}");
+        }
+
+        game.Run("click CreditsButton");
+        game.Run("frames 59");
+        string fading = game.Run("dump");
+        Assert.Contains("CreditsFadeCanvas (960, 540, 0)\n  Overlay (960, 540, 0) [image none colour(0.16,0.11,0.08,0.5)]", fading);
+        Assert.Contains("MenuMusic (0, 0, 0) [audio menu volume 0.15 playing]", fading);
+        game.Run("frames 62");
+        string credits = game.Run("dump");
+        Assert.StartsWith("scene Credits\n", credits);
+        Assert.DoesNotContain("MenuMusic (", credits);
+        Assert.Contains("CreditsRoll (0, 0, 0) <CreditsRoll> [audio cutecatparty volume 0.3]", credits);
+        Assert.Contains("[text \"<size=64><b>Hard to Convey</b></size>\"]", credits);
+
+        // The roll starts at the third bar of the song (about 4.3 s) and moves up 55 units a second.
+        float ContentY() => float.Parse(Regex.Match(game.Run("dump Content"), @"\nContent \(960, ([\d.]+),").Groups[1].Value, CultureInfo.InvariantCulture);
+        game.Run("frames 300");
+        float y = ContentY();
+        game.Run("frames 60");
+        Assert.Equal(55f, ContentY() - y, 0);
+
+        game.Run("key Escape");
+        Assert.Equal("Credits", SceneManager.GetActiveScene().name);
+        game.Run("key Escape");
+        Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
+        Assert.True(MenuMusic().isPlaying);
+    }
+
+    [Fact]
+    public void CreditsEndOnTheMapWithoutTheMenuMusic()
+    {
+        var game = NewGame.Fresh("Credits");
+        game.Run("frames 5070");
+        Assert.Equal("Credits", SceneManager.GetActiveScene().name);
+        game.Run("frames 20");
+        string map = game.Run("dump");
+        Assert.StartsWith("scene LevelSelect\n", map);
+        Assert.DoesNotContain("MenuMusic (", map);
+    }
+}
