@@ -60,7 +60,7 @@ namespace Player
                     EventSystem.PointAt(null);
                     Input.SetMousePosition(ScreenOf(FindObject(arg).transform.position));
                     break;
-                case "screen": Input.SetMousePosition(new Vector3(F(args[0]), F(args[1]), 0)); break;
+                case "screen": EventSystem.PointAt(null); Input.SetMousePosition(new Vector3(F(args[0]), F(args[1]), 0)); break;
                 case "down": Input.PressMouse(args.Length > 0 ? int.Parse(args[0]) : 0); break;
                 case "up": Input.ReleaseMouse(args.Length > 0 ? int.Parse(args[0]) : 0); break;
                 case "scroll": Input.Scroll(F(arg)); break;

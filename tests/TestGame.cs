@@ -1,6 +1,8 @@
 // Starts the game in-process as the player does, on a fresh data folder (and, when asked, a copy of Assets).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Reflection;
 using Player;
@@ -24,8 +26,7 @@ public static class TestGame
     public static GamePlayer Start(string scene = "LevelSelect", bool copyAssets = false, string dataDir = null)
     {
         Engine.Reset();
-        // What a new process would start with: no progress read yet from the (new) data folder.
-        typeof(ProgressMeownager).GetField("progressCache", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ResetGameStatics();
         string assets = Path.Combine(RepoRoot, "Assets");
         if (copyAssets)
         {
@@ -36,6 +37,22 @@ public static class TestGame
         var game = new GamePlayer(assets, dataDir ?? NewTempDir());
         game.Start(scene);
         return game;
+    }
+
+    // The game's statics that a new process starts fresh (caches, once-only hooks, saved views, clocks),
+    // put back to their values from before the first start.
+    static readonly Type[] freshPerProcess = { typeof(ProgressMeownager), typeof(CursorManager), typeof(LevelSelectCameraPan), typeof(OutlineColorTableBinder), typeof(TimeManager) };
+    static Dictionary<FieldInfo, object> pristine;
+    static void ResetGameStatics()
+    {
+        const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        var fields = freshPerProcess.SelectMany(t => t.GetFields(statics)).Where(f => !f.IsInitOnly && !f.IsLiteral);
+        if (pristine == null)
+        {
+            foreach (Type t in freshPerProcess) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            pristine = fields.ToDictionary(f => f, f => f.GetValue(null));
+        }
+        foreach (var (field, value) in pristine) field.SetValue(null, value);
     }
 
     static void CopyDir(string from, string to)
