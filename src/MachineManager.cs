@@ -1837,8 +1837,8 @@ public static class MachineManager {
             return blueprint;
         }
 
-        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from) {
-            bool output = base.RequestItemTransfer(itemType, from);
+        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
+            bool output = base.RequestItemTransfer(itemType, from, fromSky);
             if (!output) {
                 return false;
             }
@@ -1886,12 +1886,13 @@ public static class MachineManager {
         protected HeldItem outputItem;                              // The held item that became the recipe result, so it isn't removed below.
         public readonly ItemManager.ItemType[] ingredientTypes;    // Each ItemType needed in the recipe.
         public readonly ItemManager.ItemType outputType;            // Resulting ItemType of the recipe.
+        private readonly Newtonsoft.Json.Linq.JArray ingredientsJArray;  // Ingredients as given by the level designer; used for generating the blueprint.
 
 
         // Constructors
         public Combiner(Dictionary<string, object> parameters) : base(MachineType.COMBINER, parameters) {
             this.inventory = new();
-            Newtonsoft.Json.Linq.JArray ingredientsJArray = (Newtonsoft.Json.Linq.JArray) parameters["ingredientTypes"];
+            this.ingredientsJArray = (Newtonsoft.Json.Linq.JArray) parameters["ingredientTypes"];
 
             // Sets ingredientTypes from the parameters where items stored as strings.
             List<ItemManager.ItemType> buildingItemTypes = new();
@@ -1904,10 +1905,24 @@ public static class MachineManager {
             this.outputType = ItemManager.ItemType.FromString((string) parameters["outputType"]);
         }
 
+        // A new run starts with an empty inventory.
+        public override void Reset() {
+            base.Reset();
+            this.inventory.Clear();
+        }
+
+        // Save the recipe as given.
+        public override Dictionary<string, object> GenerateBlueprint() {
+            Dictionary<string, object> blueprint = base.GenerateBlueprint();
+            blueprint["ingredientTypes"] = this.ingredientsJArray;
+            blueprint["outputType"] = this.outputType.GetName();
+            return blueprint;
+        }
+
 
         // RequestItemTransfer, increments held ItemTypes.
-        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from) {
-            bool output = base.RequestItemTransfer(itemType, from);
+        public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
+            bool output = base.RequestItemTransfer(itemType, from, fromSky);
             if (output) {
                 int storedCount = 0;
                 if (this.inventory.TryGetValue(itemType, out int count)) {

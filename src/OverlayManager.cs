@@ -119,7 +119,7 @@ public class OverlayManager : MonoBehaviour
     /// <summary>
     /// The bool argument has no effect; any call opens the pause overlay.
     /// </summary>
-    public void OnAPause(bool pause)
+    public void OnApplicationPause(bool pause)
     {
         UIStateMachine.OpenOverlay(PauseMenu);
     }

@@ -41,17 +41,17 @@ public static class TestGame
 
     // The game's statics that a new process starts fresh (caches, once-only hooks, saved views, clocks),
     // put back to their values from before the first start.
-    static readonly Type[] freshPerProcess = { typeof(ProgressMeownager), typeof(CursorManager), typeof(LevelSelectCameraPan), typeof(OutlineColorTableBinder), typeof(TimeManager) };
+    static readonly Type[] freshPerProcess = { typeof(ProgressMeownager), typeof(CursorManager), typeof(LevelSelectCameraPan), typeof(OutlineColorTableBinder), typeof(TimeManager), typeof(OverlayManager.UIStateMachine) };
     static Dictionary<FieldInfo, object> pristine;
-    static void ResetGameStatics()
+    [ModuleInitializer]
+    internal static void SnapshotGameStatics()
     {
         const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        var fields = freshPerProcess.SelectMany(t => t.GetFields(statics)).Where(f => !f.IsInitOnly && !f.IsLiteral);
-        if (pristine == null)
-        {
-            foreach (Type t in freshPerProcess) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
-            pristine = fields.ToDictionary(f => f, f => f.GetValue(null));
-        }
+        foreach (Type t in freshPerProcess) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+        pristine = freshPerProcess.SelectMany(t => t.GetFields(statics)).Where(f => !f.IsInitOnly && !f.IsLiteral).ToDictionary(f => f, f => f.GetValue(null));
+    }
+    static void ResetGameStatics()
+    {
         foreach (var (field, value) in pristine) field.SetValue(null, value);
     }
 
