@@ -34,8 +34,8 @@ namespace UnityEngine
         internal int w, h;
         internal Color32[] pixels = new Color32[0];
 
-        public virtual int width { get => w; set => throw new NotImplementedException("Texture.width can't be set on this kind of texture."); }
-        public virtual int height { get => h; set => throw new NotImplementedException("Texture.height can't be set on this kind of texture."); }
+        public virtual int width { get => w; set => throw new InvalidOperationException("Texture.width can't be set on this kind of texture."); }
+        public virtual int height { get => h; set => throw new InvalidOperationException("Texture.height can't be set on this kind of texture."); }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
         public int anisoLevel { get; set; } = 1;
