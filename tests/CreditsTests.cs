@@ -12,7 +12,7 @@ public class CreditsTests
     [Fact]
     public void MenuMusicPlaysAtMasterTimesMusicInTheMenusAndFadesIntoTheRollingCreditsThatADoubleEscapeSkips()
     {
-        var game = NewGame.Fresh();
+        var game = TestGame.Start();
         game.Run("click SettingsButton");
         Assert.Null(MenuMusic());
         foreach (string command in new[] { "click TabAudioButton", "set MasterVolumeSlider 0.5", "set MusicVolumeSlider 0.6", "click BackButton" }) game.Run(command);
@@ -53,7 +53,7 @@ public class CreditsTests
     [Fact]
     public void CreditsEndOnTheMapWithoutTheMenuMusic()
     {
-        var game = NewGame.Fresh("Credits");
+        var game = TestGame.Start("Credits");
         game.Run("frames 5070");
         Assert.Equal("Credits", SceneManager.GetActiveScene().name);
         game.Run("frames 20");

@@ -21,8 +21,6 @@ public class GameplayJobsTests
         Main.lastLoadedLevelTimeTraveler = false;
         LevelInfo.editorLevelLoad = blueprint != null;
         LevelInfo.editorLevelBlueprint = blueprint == null ? null : LevelInfo.LevelBlueprint.UnserializeLevelJson(blueprint);
-        TimeManager.speedMultiplier = 1f;
-        WorldLevelGraph.levelToFocusOnReturn = WorldLevelGraph.NoLevel;
         return TestGame.Start(scene);
     }
 

@@ -51,7 +51,6 @@ public class LevelTests
         for (int i = 0; i < 60 && !LevelInfo.GetSatisfied(); i++) game.Run("frames 10");
         bool won = LevelInfo.GetSatisfied();
         string dump = game.Run("dump");
-        ProgressMeownager.DeleteAllData(); // the game keeps progress in a static cache that outlives this test's data folder
         Assert.True(won, dump);
         Assert.Contains("WinMenu", dump);
     }

@@ -11,18 +11,6 @@ using Xunit;
 // Starts as a new process makes them, and the built player run as a process of its own.
 public static class NewGame
 {
-    // In-process start with what a new process holds: no progress cached, no saved map view, no level to focus.
-    public static GamePlayer Fresh(string scene = "LevelSelect")
-    {
-        Engine.Reset();   // first, as destroying the last map's camera saves its view
-        LevelSelectCameraPan.ForgetSavedPosition();
-        WorldLevelGraph.levelToFocusOnReturn = WorldLevelGraph.NoLevel;
-        string data = TestGame.NewTempDir();
-        Application.SetPaths(Application.dataPath, data);
-        ProgressMeownager.DeleteAllData();
-        return TestGame.Start(scene, dataDir: data);
-    }
-
     // `dotnet Player.dll --data DIR` from the repository root, the commands typed on its input; returns what it printed.
     public static string Play(string data, params string[] commands)
     {
@@ -46,14 +34,13 @@ public static class NewGame
     public static string Camera(string dump) => Regex.Match(dump, @"^Main Camera \(.*?\)(?: \[camera ortho size [\d.]+\])?", RegexOptions.Multiline).Value;
 }
 
-public class MapTests : IDisposable
+public class MapTests
 {
-    public void Dispose() => ProgressMeownager.DeleteAllData();   // the progress cache outlives the test in this process
 
     [Fact]
     public void FreshSaveOpensOnLevelOneWithItsRevealAndAfterTwoWinsANewStartOpensOnLevelThree()
     {
-        var game = NewGame.Fresh();
+        var game = TestGame.Start();
         string first = game.Run("dump");
         Assert.StartsWith("Main Camera (-7.5, 0, -10)", NewGame.Camera(first));
         Assert.Equal("Locked", NewGame.NodeState(first, 1));
@@ -77,7 +64,7 @@ public class MapTests : IDisposable
     [Fact]
     public void ABranchOffTheChainIsTheFrontierOnlyWhenNoChainLevelIsOpen()
     {
-        var game = NewGame.Fresh("InfoScene");
+        var game = TestGame.Start("InfoScene");
         UnityEngine.Events.UnityAction<Scene, LoadSceneMode> branch = (scene, mode) =>
         {
             if (scene.name != "LevelSelect") return;

@@ -48,7 +48,6 @@ public class RenderingTests
     [Fact]
     public void BeltScalesAnimateAndThePostProcessEffectsRunEveryFrame()
     {
-        typeof(OutlineColorTableBinder).GetProperty("BakeGeneration").SetValue(null, 0); // a new process has baked nothing yet
         Main.lastLoadedLevel = 2;
         var game = TestGame.Start("Gameplay");
         int Scales(string dump) => int.Parse(Regex.Match(dump, "\"Conveyor Scale DepthNormals\": ScaleTail x(\\d+)").Groups[1].Value);

@@ -6,15 +6,13 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class SettingsPanelTests : IDisposable
+public class SettingsPanelTests
 {
-    public void Dispose() => ProgressMeownager.DeleteAllData();
-
     [Fact]
     public void GameplayOverlayPanelAppliesEachControlAndShowsTheValuesWhenReopened()
     {
         Main.lastLoadedLevel = 1;
-        var game = NewGame.Fresh("Gameplay");
+        var game = TestGame.Start("Gameplay");
         game.Run("click SettingsButton");
         string display = game.Run("dump SettingsMenu");
         NewGame.InOrder(display, "[dropdown 1: 60]", "[dropdown 0: Fullscreen]", "[dropdown 2: 1920 x 1080]", "FPSCounterToggle", "[toggle off]", "CameraSwayToggle", "[toggle on]");
@@ -59,7 +57,7 @@ public class SettingsPanelTests : IDisposable
     public void ClearSaveDataAsksFirstAndInGameplayWipesProgressAndReturnsToTheMap()
     {
         Main.lastLoadedLevel = 1;
-        var game = NewGame.Fresh("Gameplay");
+        var game = TestGame.Start("Gameplay");
         ProgressMeownager.SetLevelCompleted(1, ProgressMeownager.CompletedState.NormalDone);
         bool Kept() => ProgressMeownager.GetLevelCompleted(1, ProgressMeownager.CompletedState.NormalDone);
         foreach (string command in new[] { "click SettingsButton", "click TabAudioButton", "set MasterVolumeSlider 0.5", "set SFXVolumeSlider 0.6", "click TabGameplayButton", "click ClearSaveDataButton" })
@@ -88,7 +86,7 @@ public class SettingsPanelTests : IDisposable
     [Fact]
     public void SettingsSceneUnlocksAllLevelsDeletesProgressAndReturnsToTheMapByBackOrEscape()
     {
-        var game = NewGame.Fresh();
+        var game = TestGame.Start();
         game.Run("click SettingsButton");
         game.Run("key Escape");
         Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
@@ -121,7 +119,7 @@ public class SettingsPanelTests : IDisposable
     [Fact]
     public void InfoSceneFitsItsPanelOpensItsLinksAndReturnsByBackOrEscape()
     {
-        var game = NewGame.Fresh();
+        var game = TestGame.Start();
         game.Run("click InfoButton");
         string dump = game.Run("dump");
         Assert.Contains("InfoPanel (960, 540, 0)", dump);

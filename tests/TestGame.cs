@@ -41,7 +41,7 @@ public static class TestGame
 
     // The game's statics that a new process starts fresh (caches, once-only hooks, saved views, clocks),
     // put back to their values from before the first start.
-    static readonly Type[] freshPerProcess = { typeof(ProgressMeownager), typeof(CursorManager), typeof(LevelSelectCameraPan), typeof(OutlineColorTableBinder), typeof(TimeManager), typeof(OverlayManager.UIStateMachine) };
+    static readonly Type[] freshPerProcess = { typeof(ProgressMeownager), typeof(CursorManager), typeof(LevelSelectCameraPan), typeof(OutlineColorTableBinder), typeof(TimeManager), typeof(OverlayManager.UIStateMachine), typeof(WorldLevelGraph) };
     static Dictionary<FieldInfo, object> pristine;
     [ModuleInitializer]
     internal static void SnapshotGameStatics()

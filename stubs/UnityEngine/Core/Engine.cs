@@ -69,7 +69,6 @@ namespace UnityEngine
             SceneManager.RunPendingLoads();
         }
 
-        public static void Steps(int frames) { for (int i = 0; i < frames; i++) Step(); }
 
         // OnApplicationFocus / OnApplicationPause, as the host's window gains or loses focus.
         public static void SetFocus(bool focused)

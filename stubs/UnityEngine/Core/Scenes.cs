@@ -45,7 +45,6 @@ namespace UnityEngine.SceneManagement
 
         // Host API: the scenes a build holds, in build order.
         public static void RegisterScene(string sceneName, Action build) => builders[sceneName] = build;
-        public static IEnumerable<string> RegisteredScenes => builders.Keys;
         internal static int BuildIndex(string sceneName) => builders.Keys.ToList().IndexOf(sceneName);
 
         public static Scene GetActiveScene()
