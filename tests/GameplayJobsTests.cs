@@ -172,6 +172,8 @@ public class GameplayJobsTests
         Assert.Contains("FlashSound", Run(game, "frames 10;dump"));
         map = Run(game, "frames 20;dump");
         Assert.Equal(new[] { "Completed", "Unlocked", "Locked" }, new[] { 1, 2, 3 }.Select(id => Node(map, id)));
+        Assert.Contains("Picture (-4.5, 0, 0) [sprite HotPlate]\n          UnlockFlash ", map);
+        Assert.DoesNotContain("UnlockFlash", Run(game, "frames 90;dump"));
         Assert.Matches(@"B \(1\) .*colour\(0.55,0.85,0.55,1\)", map);
         Assert.Matches(@"B \(2\) .*\[image none\] \[button\]", map);
         Run(game, "click B (2)");
