@@ -946,6 +946,12 @@ public class LevelEditor : MonoBehaviour
 
     private static void RefreshResourceAsset(string absolutePath)
     {
+        string resourcesFolder = System.IO.Path.GetFullPath(Application.dataPath + "/Resources/");
+        string fullPath = System.IO.Path.GetFullPath(absolutePath);
+        if (!fullPath.StartsWith(resourcesFolder)) return; // a custom level isn't a Resources asset
+        string resourcePath = System.IO.Path.ChangeExtension(fullPath.Substring(resourcesFolder.Length), null).Replace('\\', '/');
+        TextAsset loaded = Resources.Load<TextAsset>(resourcePath);
+        if (loaded != null) Resources.UnloadAsset(loaded);
     }
 
     private static void SelectTool(Tool tool)

@@ -138,16 +138,19 @@ public class EditorToolsTests
     {
         var game = TestGame.Start(copyAssets: true);
         string levels = Path.Combine(Application.dataPath, "Resources", "Levels"), json = Path.Combine(levels, "FirstOrder.json");
+        var thumbnails = new[] { "FirstOrder", "FirstOrder - Blurred" }.Select(n => Path.Combine(levels, "Thumbnails", n + ".png")).ToDictionary(f => f, File.ReadAllBytes);
         Run(game, "hold CapsLock;click B (1);release CapsLock;frames 2");
         Assert.Equal(("LevelEditor", 4), (Scene, LevelInfo.GetPlacedMachines().Count));
         Assert.Contains("[input \"First Order\"]", game.Run("dump NameInput"));
 
-        Run(game, "tile 0 0;down;up;click ExportButton;frames 60");
+        Run(game, "click OvenPaletteButton;tile 0 0;down;up;click ExportButton;frames 60");
         Assert.Equal(("LevelEditor", 5), (Scene, LevelInfo.LevelBlueprint.UnserializeLevelJson(File.ReadAllText(json)).GetMachineBlueprints().Count));
-        Assert.True(File.Exists(Path.Combine(levels, "Thumbnails", "FirstOrder.png")));
-        Assert.True(File.Exists(Path.Combine(levels, "Thumbnails", "FirstOrder - Blurred.png")));
+        Assert.All(thumbnails, t => Assert.NotEqual(t.Value, File.ReadAllBytes(t.Key)));
 
-        Run(game, "tile 0 0;down 1;up 1;key Escape;frames 60");
+        Run(game, "click EraserButton;tile 4 4;down;up;key Escape;frames 60");
         Assert.Equal(("LevelSelect", 4), (Scene, LevelInfo.LevelBlueprint.UnserializeLevelJson(File.ReadAllText(json)).GetMachineBlueprints().Count));
+        // The map and Gameplay, in the same run, load the level as saved.
+        Run(game, "click B (1);frames 2");
+        Assert.Equal(("Gameplay", "Oven", null), (Scene, LevelInfo.GetMachineAt(0, 0)?.GetName(), LevelInfo.GetMachineAt(4, 4)));
     }
 }
