@@ -59,8 +59,8 @@ public class ItemManager
             COOKED_SASHIMI = new ItemType("Cooked Sashimi", Temperature.HOT, BURNT_SASHIMI);
             RAW_SASHIMI = new ItemType("Raw Sashimi", Temperature.ROOM, COOKED_SASHIMI);
             FROZEN_SASHIMI = new ItemType("Frozen Sashimi", Temperature.COLD, RAW_SASHIMI);
-            RICE = new ItemType("Rice", Temperature.ROOM, BURNT_SASHIMI);
-            NIGIRI = new ItemType("Nigiri", Temperature.ROOM, BURNT_SASHIMI, new List<ItemType> { RAW_SASHIMI, RICE });
+            RICE = new ItemType("Rice", Temperature.ROOM, BURNT_RICE);
+            NIGIRI = new ItemType("Nigiri", Temperature.ROOM, BURNT_NIGIRI, new List<ItemType> { RAW_SASHIMI, RICE });
             MUSH = new ItemType("Mush", Temperature.ROOM, null);
             GELATO = new ItemType("Gelato", Temperature.COLD, null);
             ALL = new List<ItemType> { SUSHI, WATERMELON, BURNT_SUSHI, BURNT_NIGIRI, BURNT_RICE, BURNT_SASHIMI, PIZZA, COOKED_SASHIMI, RAW_SASHIMI, FROZEN_SASHIMI, RICE, NIGIRI, MUSH, GELATO };

@@ -1864,10 +1864,10 @@ public static class MachineManager {
                     new Utility.Path(
                         GetInputs()[0],
                         GetInputs()[0].Flip(),
-                        0,
-                        0.5f,
+                        new float[] { 0, 0.5f, 1 },
                         new[] {
                             (Vector3) (GetInputs()[0].GetVector()) / 2,
+                            Vector3.zero,
                             Vector3.zero
                         }
                     )

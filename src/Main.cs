@@ -17,7 +17,7 @@ public class Main : MonoBehaviour
         (input: InputInfo.PauseButtonClick, output: PauseButtonClicked),
         (input: InputInfo.UndoButtonClick, output: UndoButtonClicked),
         (input: InputInfo.RedoButtonClick, output: RedoButtonClicked),
-        (input: () => Input.GetKeyDown(KeyCode.F3), output: () => new GameObject("MachinePhotobooth").AddComponent<MachinePhotoboothTrigger>()),
+        (input: () => Input.GetKeyDown(KeyCode.F3) && FindFirstObjectByType<MachinePhotoboothTrigger>() == null, output: () => new GameObject("MachinePhotobooth").AddComponent<MachinePhotoboothTrigger>()),
     };
     private static bool orbiting = false;
     public static bool IsOrbiting() => orbiting;

@@ -55,7 +55,7 @@ public class LevelTests
         Assert.Contains("WinMenu", dump);
     }
 
-    // Raw sashimi led around the oven reaches the sorter at room temperature, which has no open side: it stays there.
+    // Raw sashimi led around the oven reaches the sorter at room temperature, which has no open side: it stays at its centre.
     [Fact]
     public void AnItemWithNoOpenSorterSideStaysInTheSorter()
     {
@@ -70,7 +70,9 @@ public class LevelTests
         }
         finally { Application.logMessageReceived -= log; }
         Assert.Empty(logs);
-        Assert.Contains("RawSashimi", game.Run("dump HeatSorter(Clone)"));
+        string sorter = game.Run("dump HeatSorter(Clone)");
+        Assert.Contains("RawSashimi", sorter);
+        Assert.Matches(@"(?m)^HeatSorter\(Clone\) \(([-\d.]+), ([-\d.]+), [\s\S]*\n +Food\(Clone\) \(\1, \2, ", sorter); // at its centre
         Assert.False(LevelInfo.GetSatisfied());
     }
 }

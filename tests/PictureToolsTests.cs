@@ -44,8 +44,11 @@ public class PictureToolsTests
     {
         Main.lastLoadedLevel = 1;
         var game = TestGame.Start("Gameplay", copyAssets: true);
+        Vector3 pivot = GameObject.Find("CameraPivotYaw").transform.position;
+        game.Run("key F3");
         game.Run("key F3");
         RunUntilGone(game, "MachinePhotobooth");
+        Assert.Equal(pivot, GameObject.Find("CameraPivotYaw").transform.position);
         var types = MachineManager.MachineType.MachineTypes.Values.Distinct().Where(t => t != MachineManager.MachineType.CONVEYOR).ToArray();
         AssertPictures("2D/MachineArt", types.Select(t => t.GetName().Replace(" ", "")).ToArray());
         Assert.False(File.Exists(Path.Combine(Application.dataPath, "Resources", "2D", "MachineArt", MachineManager.MachineType.CONVEYOR.GetName() + ".png")));
