@@ -208,6 +208,9 @@ public class EditConveyorState : GameplayState
     {
         if(!InputInfo.MouseLeft())
         {
+            // Releasing on the blocked tile commits the held step, so the conveyor runs into it.
+            if(this.pendingClipOrigin != null)
+                HandleConveyorLogicAt(this.pendingClipOrigin.Value, this.pendingClipBlockedTile);
             GameplayStateMachine.ChangeState<DoNothingState>();
             return;
         }

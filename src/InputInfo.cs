@@ -166,7 +166,7 @@ public static class InputInfo
             hasArmedTile = false;
         }
 
-        if (MouseLeft())
+        if (MouseLeftClick())
         {
             hasArmedTile = true;
             armedTile = hoveredTile;

@@ -566,11 +566,12 @@ public class LevelEditor : MonoBehaviour
                 if (focusedMachine == null)
                     return;
 
-                // The old machine is removed before the edited blueprint is created at the same
-                // restored position.
-                LevelInfo.RemoveMachine(focusedMachine.GetPosition());
+                // The text is parsed first, so malformed JSON leaves the machine in place; the old
+                // machine is removed before the edited blueprint is created at the same restored
+                // position.
                 Dictionary<string, object> machineBlueprint = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
                 restoreHiddenValues(machineBlueprint);
+                LevelInfo.RemoveMachine(focusedMachine.GetPosition());
                 LevelInfo.LevelBlueprint.CreateMachineBlueprint(machineBlueprint);
             }
 

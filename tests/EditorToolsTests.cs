@@ -83,6 +83,9 @@ public class EditorToolsTests
         Run(game, "set InputField \"direction\": \"Up\", \"draggable\": false;click ButtonConfirm");
         Assert.Contains("\"type\":\"Oven\",\"direction\":\"Up\",\"draggable\":false,\"x\":3,\"y\":3", Blueprint(3, 3));
         Assert.DoesNotContain("JsonEditor", game.Run("dump"));
+        // Malformed JSON is refused and the oven stays.
+        Run(game, "tile 3 3;down;up;set InputField \"direction\": ;click ButtonConfirm");
+        Assert.Contains("\"type\":\"Oven\",\"direction\":\"Up\"", Blueprint(3, 3));
     }
 
     [Fact]

@@ -79,6 +79,11 @@ public class GameplayJobsTests
         Run(game, "tile 3 3;down;tile 4 3;tile 4 2;up");
         Run(game, "tile 0 7;down 1;tile 2 7;up 1");
         Assert.Equal("2 8 Up|3 2 Right|3 3 Down|3 4 Up|3 5 Right|4 2 Right|4 5 Right|5 5 Up|5 6 Up|7 1 Up", Belts());
+        // Released on the crate it was dragged into, the last belt runs into it; a click on the left of a drag's end belt
+        // turns that belt left.
+        Run(game, "tile 5 2;down;tile 5 3;tile 4 3;up;tile 0 0;down;tile 1 0;tile 2 0;up;tile 1.7 0;down;up");
+        Assert.Contains("Conveyor 5 3 Left", Board());
+        Assert.Contains("Conveyor 2 0 Left", Board());
     }
 
     [Fact]
