@@ -252,9 +252,20 @@ public static class ConveyorScaleRenderer
         public void Draw()
         {
             EnsureIndexColor();
-            Graphics.DrawMeshInstanced(_tailMesh, 0, material, tails, _indexColorBlock);
-            Graphics.DrawMeshInstanced(_bodyMesh, 0, material, middles, _indexColorBlock);
-            Graphics.DrawMeshInstanced(_tipMesh, 0, material, tips, _indexColorBlock);
+            DrawChunked(_tailMesh, tails);
+            DrawChunked(_bodyMesh, middles);
+            DrawChunked(_tipMesh, tips);
+        }
+
+        // As for the depth pass, a list longer than MaxInstancesPerCall is drawn in slices.
+        private void DrawChunked(Mesh mesh, List<Matrix4x4> matrices)
+        {
+            for (int offset = 0; offset < matrices.Count; offset += MaxInstancesPerCall)
+            {
+                int batchSize = Mathf.Min(MaxInstancesPerCall, matrices.Count - offset);
+                matrices.CopyTo(offset, _instanceBuffer, 0, batchSize);
+                Graphics.DrawMeshInstanced(mesh, 0, material, _instanceBuffer, batchSize, _indexColorBlock);
+            }
         }
 
         public void Add(Vector2 tile, Vector2 startOffset, Vector2 endOffset, float sizeMultiplier = 1f, float pivotT = 0f, float zBias = 0f)

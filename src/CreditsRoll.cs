@@ -358,8 +358,8 @@ public class CreditsRoll : MonoBehaviour {
   }
 
   private IEnumerator RunCreditsSequence() {
-    // World positions of the probes; comparing them with line positions avoids converting canvas
-    // scale.
+    // World positions of the probes, compared with line positions; a world distance divided by the
+    // canvas scale gives canvas units.
     float screenBottomY = screenBottomProbe.position.y;
     float screenTopY = screenTopProbe.position.y;
     float screenCenterY = (screenBottomY + screenTopY) / 2f;
@@ -372,7 +372,7 @@ public class CreditsRoll : MonoBehaviour {
       Canvas.ForceUpdateCanvases();
       float deltaY = titleTargetY - titleText.rectTransform.position.y;
       if (Mathf.Abs(deltaY) < 0.5f) break;
-      content.anchoredPosition += new Vector2(0f, deltaY);
+      content.anchoredPosition += new Vector2(0f, deltaY / canvasRect.lossyScale.y);
     }
 
     // "Game Design" should rest just below the bottom edge of the screen.
@@ -389,7 +389,7 @@ public class CreditsRoll : MonoBehaviour {
       float gapDeltaY = firstPostSubtitleText.rectTransform.position.y - gameDesignTargetY;
       if (Mathf.Abs(gapDeltaY) < 0.5f) break;
       // Clamped at zero because a layout element cannot have negative height.
-      gapHeight = Mathf.Max(0f, gapHeight + gapDeltaY);
+      gapHeight = Mathf.Max(0f, gapHeight + gapDeltaY / canvasRect.lossyScale.y);
     }
 
     // Credits appear at bar 1, the subtitle at bar 2, and the scroll starts at bar 3.

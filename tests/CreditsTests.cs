@@ -1,5 +1,6 @@
 // The menu music through the menu scenes, and the credits from the map's credits button to their end.
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -51,10 +52,17 @@ public class CreditsTests
     }
 
     [Fact]
-    public void CreditsEndOnTheMapWithoutTheMenuMusic()
+    public void OnA2160pScreenTheCreditsPlaceTheirTitleAndFirstHeaderThenEndOnTheMapWithoutTheMenuMusic()
     {
-        var game = TestGame.Start("Credits");
-        game.Run("frames 5070");
+        string data = TestGame.NewTempDir();
+        File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), "{\"SETTINGS_ResolutionWidth\": 3840, \"SETTINGS_ResolutionHeight\": 2160}");
+        var game = TestGame.Start("Credits", dataDir: data);
+        // Canvas scale 2: the title rests 80 units above the centre, "Game Design" 30 below the bottom edge.
+        game.Run("frames 20");
+        string laidOut = game.Run("dump Content");
+        Assert.Contains("Line (1920, 1160, 0) [text \"<size=64><b>Hard to Convey</b></size>\"]", laidOut);
+        Assert.Contains("Line (1920, -30, 0) [text \"<size=44><b>Game Design</b></size>\"]", laidOut);
+        game.Run("frames 5050");
         Assert.Equal("Credits", SceneManager.GetActiveScene().name);
         game.Run("frames 20");
         string map = game.Run("dump");

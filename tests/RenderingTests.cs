@@ -70,4 +70,17 @@ public class RenderingTests
         Assert.Contains("[line 8 points", wisp);
         Assert.NotEqual(wisp, Line(game.Run("dump"), "        Line1"));
     }
+
+    // A 56×56 board of belts (an imported level) puts 1176 scales in each material's list: they are drawn in slices.
+    [Fact]
+    public void MoreThan1023ScalesOfOneMaterialAreDrawnInSlices()
+    {
+        string belts = string.Join(", ", Enumerable.Range(0, 56 * 56).Select(i => $"{{'type': 'Conveyor', 'x': {i % 56}, 'y': {i / 56}}}"));
+        Main.lastLoadedLevel = LevelInfo.CustomLevelId;
+        LevelInfo.editorLevelLoad = true;
+        LevelInfo.editorLevelBlueprint = LevelInfo.LevelBlueprint.UnserializeLevelJson("{'width': 56, 'height': 56, 'boundingBoxes': [{'x1': 0, 'y1': 0, 'x2': 55, 'y2': 55}], 'machineBlueprints': [" + belts + "]}");
+        string draw = Line(TestGame.Start("Gameplay").Run("dump"), "draw Mat1 {");
+        LevelInfo.editorLevelLoad = false;
+        Assert.Contains("ScaleTail x1023, ScaleTail x153, ScaleBody x1023, ScaleBody x153, ScaleTip x1023, ScaleTip x153 first at", draw);
+    }
 }

@@ -98,6 +98,7 @@ namespace UnityEngine
         };
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+        internal static void ResetState() => SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
     }
 
 }

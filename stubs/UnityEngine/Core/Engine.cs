@@ -94,6 +94,7 @@ namespace UnityEngine
             PlayerPrefs.ResetCache();
             LowLevel.PlayerLoop.ResetState();
             Application.ResetState();
+            Screen.ResetState();
             Rendering.RenderState.ResetState();
             EventSystems.EventSystem.ResetState();
         }
