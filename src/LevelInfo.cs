@@ -224,6 +224,13 @@ public static class LevelInfo {
                 result += map[width][height];
             }
         }
+        Debug.Log(result);
+    }
+
+    // A button kept across level loads in the Gameplay scene keeps its one tooltip trigger.
+    private static TooltipTrigger GetOrAddTooltipTrigger(GameObject gameObject) {
+        TooltipTrigger trigger = gameObject.GetComponent<TooltipTrigger>();
+        return trigger != null ? trigger : gameObject.AddComponent<TooltipTrigger>();
     }
     
     public static void GameUpdateStart() {
@@ -654,9 +661,9 @@ public static class LevelInfo {
 
                 // The provider wins when both are given. With neither, no tooltip is attached.
                 if (tooltipTextProvider != null) {
-                    gameObject.AddComponent<TooltipTrigger>().tooltipTextProvider = tooltipTextProvider;
+                    GetOrAddTooltipTrigger(gameObject).tooltipTextProvider = tooltipTextProvider;
                 } else if (!string.IsNullOrEmpty(tooltipText)) {
-                    gameObject.AddComponent<TooltipTrigger>().tooltipText = tooltipText;
+                    GetOrAddTooltipTrigger(gameObject).tooltipText = tooltipText;
                 }
             }
         }
@@ -949,7 +956,7 @@ public static class LevelInfo {
             if (speedButtonText == null) {
                 throw new Exception($"LevelInfo: LoadLevel(): Could not locate a TMP_Text on or under \"SpeedButton\".");
             }
-            timeButtonObject.AddComponent<TooltipTrigger>().tooltipTextProvider =
+            GetOrAddTooltipTrigger(timeButtonObject).tooltipTextProvider =
                 () => TimeManager.speedMultiplier >= 2f ? "Slow down" : "Speed up";
             speedButtonText.text = TimeManager.SpeedButtonLabel;
             timeButton.onClick.RemoveAllListeners();

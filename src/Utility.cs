@@ -111,7 +111,7 @@ public static class Utility
 
         public GameObject CreateBackgroundDecoration(bool inEditor) {
             GameObject obj = new GameObject("Background Decoration Holder");
-            GameObject background = CreateBackgroundDecoration(inEditor ? "#EditorGridMaterial" : "GridMaterial");
+            GameObject background = CreateBackgroundDecoration(inEditor ? "EditorGridMaterial" : "GridMaterial");
             background.transform.SetParent(obj.transform, true);
             return obj;
         }
@@ -128,8 +128,8 @@ public static class Utility
         
         private static GameObject GenerateBackgroundDecoration(string name, string materialNameOrColor) {
             Material material = null;
-            // Any name other than "GridMaterial" that lacks a leading # leaves material null.
-            if (materialNameOrColor == "GridMaterial") material = Resources.Load<Material>("2D/Materials/GridMaterial");
+            // A name without a leading # is a material in 2D/Materials.
+            if (!materialNameOrColor.StartsWith("#")) material = Resources.Load<Material>("2D/Materials/" + materialNameOrColor);
             if (materialNameOrColor.StartsWith("#")) {
                 material = new Material(Shader.Find("Unlit/Color"));
                 material.color = HexToColor(materialNameOrColor);
