@@ -49,8 +49,8 @@ public static class FoodPhotobooth {
             string path = Path.Combine(outputFolder, itemType.GetName().Replace(" ", "") + ".png");
 
             yield return CaptureOne(camera, dispenser, itemType, path, cameraPivot);
-            // A path is added even if CaptureOne stopped early without writing the file.
-            writtenPaths?.Add(path);
+            // CaptureOne may stop early without writing the file, so only a file that exists is listed.
+            if (File.Exists(path)) writtenPaths?.Add(path);
         }
 
         // Restoring only z leaves any x and y the rig changed during captures in place.

@@ -180,7 +180,7 @@ public class LevelNode : MonoBehaviour
         // Starting again cancels any running reveal and its flash, so only one flash exists at a
         // time.
         if (unlockRevealRoutine != null) StopCoroutine(unlockRevealRoutine);
-        if (activeUnlockFlash != null) Destroy(activeUnlockFlash.gameObject);
+        if (activeUnlockFlash != null) { Destroy(activeUnlockFlash.sprite); Destroy(activeUnlockFlash.gameObject); }
 
         if (lockedState != null) lockedState.SetActive(true);
         if (unlockedState != null) unlockedState.SetActive(false);
@@ -217,6 +217,8 @@ public class LevelNode : MonoBehaviour
             yield return null;
         }
 
+        // The flash's runtime sprite is destroyed with its object.
+        Destroy(flash.sprite);
         Destroy(flash.gameObject);
         unlockRevealRoutine = null;
     }

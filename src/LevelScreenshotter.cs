@@ -129,13 +129,18 @@ public static class LevelScreenshotter
         RenderTexture.active = previousActive;
 
         // WriteAllBytes overwrites any file already at path, and throws if the folder does not
-        // exist, in which case the cleanup below does not run.
-        File.WriteAllBytes(path, screenshot.EncodeToPNG());
-
-        camera.targetTexture = previous;
-        // Temporary render textures come from a pool, so they have to be handed back with
-        // ReleaseTemporary.
-        RenderTexture.ReleaseTemporary(rt);
-        Object.Destroy(screenshot);
+        // exist; the cleanup below runs either way.
+        try
+        {
+            File.WriteAllBytes(path, screenshot.EncodeToPNG());
+        }
+        finally
+        {
+            camera.targetTexture = previous;
+            // Temporary render textures come from a pool, so they have to be handed back with
+            // ReleaseTemporary.
+            RenderTexture.ReleaseTemporary(rt);
+            Object.Destroy(screenshot);
+        }
     }
 }

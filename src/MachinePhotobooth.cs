@@ -100,6 +100,7 @@ public static class MachinePhotobooth
 
         // The backdrop, hidden objects and pivot are restored only if the loop finishes; a
         // coroutine stopped midway leaves them changed.
+        Object.Destroy(backdrop.GetComponent<MeshRenderer>().sharedMaterial);
         Object.Destroy(backdrop);
         if (backgroundBuilding != null) backgroundBuilding.SetActive(backgroundBuildingWasActive);
         if (voidFloor != null) voidFloor.SetActive(voidFloorWasActive);

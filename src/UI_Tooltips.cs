@@ -190,7 +190,11 @@ public class TooltipTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             return;
 
         shownText = text;
-        TooltipManager.Show(shownText);
+        // Show leaves an open panel as it is for empty text, so an emptied text hides it.
+        if (string.IsNullOrEmpty(shownText))
+            TooltipManager.Hide();
+        else
+            TooltipManager.Show(shownText);
     }
 
     private string CurrentText()
@@ -204,7 +208,9 @@ public class TooltipTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     /// </summary>
     private void OnDisable()
     {
+        // The tooltip is shared, so only the hovered trigger hides it.
+        if (hovering)
+            TooltipManager.Hide();
         hovering = false;
-        TooltipManager.Hide();
     }
 }

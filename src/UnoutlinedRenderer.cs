@@ -13,6 +13,7 @@ public class UnoutlinedRenderer : MonoBehaviour {
 
   private Renderer _renderer;
   private Material _instanceMaterial;
+  private Material _originalMaterial;
 
   void OnEnable() {
     _renderer = GetComponent<Renderer>();
@@ -37,7 +38,8 @@ public class UnoutlinedRenderer : MonoBehaviour {
         _instanceMaterial.SetTexture(s_MainTex, sr.sprite.texture);
       }
       // Assigning .material makes this renderer use the instance material, which OnDisable
-      // destroys.
+      // destroys after putting the original back.
+      _originalMaterial = sr.sharedMaterial;
       sr.material = _instanceMaterial;
     }
     // Added on every enable and removed in OnDisable, so toggling the component keeps one entry
@@ -48,6 +50,7 @@ public class UnoutlinedRenderer : MonoBehaviour {
   void OnDisable() {
     UnoutlinedRenderRegistry.Renderers.Remove(_renderer);
     if (_instanceMaterial != null) {
+      if (_renderer is SpriteRenderer sr) sr.sharedMaterial = _originalMaterial;
       if (Application.isPlaying) {
         // Destroy is deferred and is the call allowed in play mode; edit mode needs
         // DestroyImmediate.

@@ -12,9 +12,9 @@ namespace HardToConvey.Debugging
         void Awake()
         {
             Debug.LogWarning("[FPSCounter] Running. Make sure Console 'Error Pause' is OFF.");
-            // Error logs from here on carry no stack trace, which keeps the once-a-second log
+            // Plain logs from here on carry no stack trace, which keeps the once-a-second log
             // output short.
-            Application.SetStackTraceLogType(LogType.Error, StackTraceLogType.None);
+            Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.None);
         }
 
         void Update()
