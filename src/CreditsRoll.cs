@@ -414,7 +414,7 @@ public class CreditsRoll : MonoBehaviour {
     }
     // The last step may overshoot; this pulls the closing line back exactly to center.
     content.anchoredPosition -=
-      new Vector2(0f, closerText.rectTransform.position.y - screenCenterY);
+      new Vector2(0f, (closerText.rectTransform.position.y - screenCenterY) / canvasRect.lossyScale.y);
 
     // Parent it back onto the Canvas itself so it stays at screen center while `content`
     // keeps scrolling.

@@ -64,6 +64,8 @@ public class CreditsTests
         Assert.Contains("Line (1920, -30, 0) [text \"<size=44><b>Game Design</b></size>\"]", laidOut);
         game.Run("frames 5050");
         Assert.Equal("Credits", SceneManager.GetActiveScene().name);
+        // The closing line was snapped to the centre.
+        Assert.Contains("\n  Line (1920, 1080, 0) [text \"<size=48><b>Thank you for playing!</b></size>\"]", game.Run("dump CreditsCanvas"));
         game.Run("frames 20");
         string map = game.Run("dump");
         Assert.StartsWith("scene LevelSelect\n", map);
