@@ -1401,11 +1401,11 @@ public static class MachineManager {
 
         // Makes the oven cook again after input is received.
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
-            bool output = base.RequestItemTransfer(itemType, from, fromSky);
-            if (output) {
+            bool isTransferred = base.RequestItemTransfer(itemType, from, fromSky);
+            if (isTransferred) {
                 this.cookedItem = false;
             }
-            return output;
+            return isTransferred;
         }
 
 
@@ -1516,11 +1516,11 @@ public static class MachineManager {
 
         // Makes the heldItem check again after transferring.
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
-            bool output = base.RequestItemTransfer(itemType, from, fromSky);
-            if (output) {
+            bool isTransferred = base.RequestItemTransfer(itemType, from, fromSky);
+            if (isTransferred) {
                 this.checkedItem = false;
             }
-            return output;
+            return isTransferred;
         }
 
         public override bool GetSatisfied() {
@@ -1838,8 +1838,8 @@ public static class MachineManager {
         }
 
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
-            bool output = base.RequestItemTransfer(itemType, from, fromSky);
-            if (!output) {
+            bool isTransferred = base.RequestItemTransfer(itemType, from, fromSky);
+            if (!isTransferred) {
                 return false;
             }
             HeldItem heldItem = this.GetRecentHeldItem();
@@ -1874,7 +1874,7 @@ public static class MachineManager {
                 );
             }
             
-            return output;
+            return isTransferred;
         }
     }
 
@@ -1922,15 +1922,15 @@ public static class MachineManager {
 
         // RequestItemTransfer, increments held ItemTypes.
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
-            bool output = base.RequestItemTransfer(itemType, from, fromSky);
-            if (output) {
+            bool isTransferred = base.RequestItemTransfer(itemType, from, fromSky);
+            if (isTransferred) {
                 int storedCount = 0;
                 if (this.inventory.TryGetValue(itemType, out int count)) {
                     storedCount = count;
                 }
                 this.inventory[itemType] = storedCount + 1;
             }
-            return output;
+            return isTransferred;
         }
 
 
@@ -2137,8 +2137,8 @@ public static class MachineManager {
             // The source is one tile back from the target along the launch direction. The receiver
             // builds an entry path as if from an adjacent tile, and the start point is then scaled
             // below.
-            bool output = neighbor.RequestItemTransfer(heldItem.GetItemType(), position - launchDirection, true);
-            if (output) {
+            bool isTransferred = neighbor.RequestItemTransfer(heldItem.GetItemType(), position - launchDirection, true);
+            if (isTransferred) {
                 HeldItem landed = neighbor.GetRecentHeldItem();
                 // Jumping or diagonal landings are routed through the center of the landing tile.
                 bool isSlanted = launchDirection.x != 0 && launchDirection.y != 0;
@@ -2154,7 +2154,7 @@ public static class MachineManager {
                 arriving.SetSegmentVerticalAnimation(0, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_FALL : Utility.Path.VerticalAnimation.FLAT_LOW);
                 landed.UpdateVisualPosition();
             }
-            return output;
+            return isTransferred;
         }
 
 
@@ -2311,9 +2311,9 @@ public static class MachineManager {
 
         // Accepts an item, builds its path onto the plate and launches it onward, away from where it came from.
         public override bool RequestItemTransfer(ItemManager.ItemType itemType, Vector3Int from, bool fromSky) {
-            bool output = base.RequestItemTransfer(itemType, from, fromSky);
-            if (!output) {
-                return output;
+            bool isTransferred = base.RequestItemTransfer(itemType, from, fromSky);
+            if (!isTransferred) {
+                return isTransferred;
             }
             HeldItem heldItem = this.GetRecentHeldItem();
             // GetDirectionTo(from, this) points away from the source, so the item keeps moving the
@@ -2323,7 +2323,7 @@ public static class MachineManager {
             // The launch direction is a unit step per axis. A diagonal source gives a diagonal
             // launch unless AdjustLaunchDirection changes it.
             this.ApplyLaunch(heldItem, this.AdjustLaunchDirection(ToStep(this.GetPosition() - from)));
-            return output;
+            return isTransferred;
         }
 
 
