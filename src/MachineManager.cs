@@ -2193,9 +2193,9 @@ public static class MachineManager {
                 taus.Add(0.5f);
                 keyframes.Add(keyframes[^1]);
             }
-            float[] taper = new float[taus.Count];
+            float[] times = new float[taus.Count];
             for (int j = 0; j < taus.Count; j++) {
-                taper[j] = taus[j] + 0.5f;
+                times[j] = taus[j] + 0.5f;
             }
             List<HeldItem> affected;
             // Items colliding on the plate share one path shape, so all of them get the planned
@@ -2210,7 +2210,7 @@ public static class MachineManager {
                 // Only the last segment (the outgoing launch leg) is replaced. The approach onto
                 // the plate stays as built.
                 int leg = current.GetSegments().Count - 1;
-                current.ReplaceSegmentsFrom(leg, taper, keyframes.ToArray());
+                current.ReplaceSegmentsFrom(leg, times, keyframes.ToArray());
                 float previous = 0f;
                 for (int j = 0; j < taus.Count; j++) {
                     // Arc parameters stop at the plan's end tau, so segments after the flight ends
@@ -2268,19 +2268,19 @@ public static class MachineManager {
             flightPlan.GetKeyframes(0.5f, 1f, origin, taus, keyframes);
             Utility.Direction startDirection = continuation != null ? continuation.GetStartDirection() : Utility.Direction.DOWN;
             Utility.Direction endDirection = continuation != null ? continuation.GetEndDirection() : Utility.Direction.DOWN;
-            List<float> taper = taus.ConvertAll(tau => tau - 0.5f);
+            List<float> times = taus.ConvertAll(tau => tau - 0.5f);
             // With a continuation the fall ends at the landing machine's own path end, so the item
             // carries on through that machine.
             if (continuation != null) {
                 int last = continuation.GetSegments().Count - 1;
                 keyframes.Add(continuation.GetSegments()[last].EndPoint);
-                taper.Add(1);
-            } else if (taper[^1] < 1f) {
+                times.Add(1);
+            } else if (times[^1] < 1f) {
                 // Hold the last position until the end of the tick.
                 keyframes.Add(keyframes[^1]);
-                taper.Add(1);
+                times.Add(1);
             }
-            Utility.Path fall = new(startDirection, endDirection, taper.ToArray(), keyframes.ToArray());
+            Utility.Path fall = new(startDirection, endDirection, times.ToArray(), keyframes.ToArray());
             for (int j = 0; j < taus.Count - 1; j++) {
                 fall.SetSegmentArc(j, taus[j], taus[j + 1]);
             }
@@ -2354,11 +2354,11 @@ public static class MachineManager {
             // receiving machine's path covers the other half.
             heldItem.SetLaunchDirection(launchDirection);
             Utility.Path path = heldItem.GetPath();
-            int segments = path.GetSegments().Count - 1;
+            int lastSegment = path.GetSegments().Count - 1;
             // With distance 2 and direction (1,0) the end point is (1,0), halfway to the tile two
             // steps away.
-            path.GetSegments()[segments].EndPoint = (Vector3) this.GetLaunchOffset(heldItem) / 2;
-            path.SetSegmentVerticalAnimation(segments, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_RISE : Utility.Path.VerticalAnimation.FLAT_LOW);
+            path.GetSegments()[lastSegment].EndPoint = (Vector3) this.GetLaunchOffset(heldItem) / 2;
+            path.SetSegmentVerticalAnimation(lastSegment, this.jumpAnimation ? Utility.Path.VerticalAnimation.PARABOLIC_RISE : Utility.Path.VerticalAnimation.FLAT_LOW);
         }
 
 
