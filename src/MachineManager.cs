@@ -1732,11 +1732,11 @@ public static class MachineManager {
 
         // Parses a list of sorting types from a JArray of names.
         private static List<SortingType> parseSortingTypeList(JArray jArray) {
-            List<SortingType> sortingType = new();
+            List<SortingType> sortingTypes = new();
             for (int i = 0; i < jArray.Count; i++) {
-                sortingType.Add(SortingType.FromString((string) jArray[i]));
+                sortingTypes.Add(SortingType.FromString((string) jArray[i]));
             }
-            return sortingType;
+            return sortingTypes;
         }
 
 
@@ -1797,9 +1797,9 @@ public static class MachineManager {
         // Adds an open or closed side for an output, rotated around this tile's center.
         // Open sides are tinted with the sorting color and get an indicator sprite.
         private void NewSide(int rotation, SortingType sortingType) {
-            GameObject creation = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("3D/Prefabs/MachineSide" + (ReferenceEquals(sortingType, SortingType.NULL) ? "Closed" : "Open")));
-            FlatColorIndexer.ApplyToHierarchy(creation);
-            Transform transform = creation.transform;
+            GameObject sideObject = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("3D/Prefabs/MachineSide" + (ReferenceEquals(sortingType, SortingType.NULL) ? "Closed" : "Open")));
+            FlatColorIndexer.ApplyToHierarchy(sideObject);
+            Transform transform = sideObject.transform;
             transform.position = new Vector3(GetTransform().position.x, GetTransform().position.y, 0);
             transform.SetParent(GetTransform().Find("Rotate"));
             transform.localRotation = Quaternion.Euler(new Vector3(0, 0, rotation));
@@ -1809,7 +1809,7 @@ public static class MachineManager {
             }
 
             // Material 1 of the side takes the sorting color.
-            Material[] materials = creation.transform.Find("Side").GetComponent<MeshRenderer>().materials;
+            Material[] materials = sideObject.transform.Find("Side").GetComponent<MeshRenderer>().materials;
             // Accessing materials gives this renderer its own material copies, so the tint does
             // not spread to other sides.
             materials[1].color = sortingType.GetColor();
