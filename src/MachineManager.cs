@@ -1897,8 +1897,7 @@ public static class MachineManager {
             // Sets ingredientTypes from the parameters where items stored as strings.
             List<ItemManager.ItemType> buildingItemTypes = new();
             foreach (string ingredientItemType in ingredientsJArray.Select(ingredient => (string) ingredient)) {
-                ItemManager.ItemType ingredientType = ItemManager.ItemType.FromString(ingredientItemType);
-                buildingItemTypes.Add(ingredientType);
+                buildingItemTypes.Add(ItemManager.ItemType.FromString(ingredientItemType));
             }
             this.ingredientTypes = buildingItemTypes.ToArray();
 
