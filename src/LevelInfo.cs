@@ -156,9 +156,9 @@ public static class LevelInfo {
     /// check, and placedMachines is left untouched.
     /// </summary>
     public static void RemoveMachineUnsafe(Machine machine) {
-        for(int width = 0; width < machine.GetWidth(); width++) {
-            for (int height = 0; height < machine.GetHeight(); height++) {
-                map[machine.GetX() + width][machine.GetY() + height] = null;
+        for(int dx = 0; dx < machine.GetWidth(); dx++) {
+            for (int dy = 0; dy < machine.GetHeight(); dy++) {
+                map[machine.GetX() + dx][machine.GetY() + dy] = null;
             }
         }
     }
@@ -169,9 +169,9 @@ public static class LevelInfo {
     /// this with CanPlace.
     /// </summary>
     public static void PutMachineUnsafe(Machine machine, int x, int y) {
-        for (int width = 0; width < machine.GetWidth(); width++) {
-            for (int height = 0; height < machine.GetHeight(); height++) {
-                map[x + width][y + height] = machine;
+        for (int dx = 0; dx < machine.GetWidth(); dx++) {
+            for (int dy = 0; dy < machine.GetHeight(); dy++) {
+                map[x + dx][y + dy] = machine;
             }
         }
         
@@ -185,13 +185,13 @@ public static class LevelInfo {
     /// or occupied blocks placement.
     /// </summary>
     public static bool CanPlace(MachineType machineType, int x, int y) {
-        for (int width = 0; width < machineType.GetWidth(); width++) {
-            for (int height = 0; height < machineType.GetHeight(); height++) {
-                if (!IsInBounds(x + width, y + height)) {
+        for (int dx = 0; dx < machineType.GetWidth(); dx++) {
+            for (int dy = 0; dy < machineType.GetHeight(); dy++) {
+                if (!IsInBounds(x + dx, y + dy)) {
                     return false;
                 }
                 
-                if (GetMachineAt(x + width, y + height) != null) {
+                if (GetMachineAt(x + dx, y + dy) != null) {
                     return false;
                 }
             }
@@ -217,11 +217,11 @@ public static class LevelInfo {
     
     public static void PrintMap() {
         string result = "Width: " + GetWidth() + " Height: " + GetHeight();
-        for (int width = 0; width < GetWidth(); width++) {
+        for (int x = 0; x < GetWidth(); x++) {
             result += "\n";
-            for (int height = 0; height < GetHeight(); height++) {
-                if (height != 0) result += ", ";
-                result += map[width][height];
+            for (int y = 0; y < GetHeight(); y++) {
+                if (y != 0) result += ", ";
+                result += map[x][y];
             }
         }
         Debug.Log(result);
@@ -239,9 +239,9 @@ public static class LevelInfo {
         foreach (Independent independent in independents) {
             independent.GameUpdateStart();
         }
-        for (int width = 0; width < GetWidth(); width++) {
-            for (int height = 0; height < GetHeight(); height++) {
-                Machine machineAt = GetMachineAt(width, height);
+        for (int x = 0; x < GetWidth(); x++) {
+            for (int y = 0; y < GetHeight(); y++) {
+                Machine machineAt = GetMachineAt(x, y);
                 if (machineAt == null) continue;
                 machineAt.GameUpdateStart();
             }
@@ -261,9 +261,9 @@ public static class LevelInfo {
                 independent.GameUpdatePass();
             }
             
-            for (int width = 0; width < GetWidth(); width++) {
-                for (int height = 0; height < GetHeight(); height++) {
-                    Machine machineAt = GetMachineAt(width, height);
+            for (int x = 0; x < GetWidth(); x++) {
+                for (int y = 0; y < GetHeight(); y++) {
+                    Machine machineAt = GetMachineAt(x, y);
                     if (machineAt == null) continue;
                     // The map stores a multi-cell machine in every cell it covers, so this grid
                     // walk calls such a machine once per covered cell. The start, tick, settle and
@@ -280,9 +280,9 @@ public static class LevelInfo {
 
         // Settling runs only after the passes have stopped or hit the cap, so every machine
         // settles on the final state of the passes.
-        for (int width = 0; width < GetWidth(); width++) {
-            for (int height = 0; height < GetHeight(); height++) {
-                Machine machine = GetMachineAt(width, height);
+        for (int x = 0; x < GetWidth(); x++) {
+            for (int y = 0; y < GetHeight(); y++) {
+                Machine machine = GetMachineAt(x, y);
                 if (machine == null) continue;
                 machine.GameUpdateSettle();
             }
@@ -301,15 +301,15 @@ public static class LevelInfo {
         // The pools are cleared each tick and refilled by the walk below, so nothing drawn comes
         // from an earlier tick.
         ConveyorScaleRenderer.Clear();
-        for (int width = 0; width < GetWidth(); width++) {
-            for (int height = 0; height < GetHeight(); height++) {
-                Machine machineAt = GetMachineAt(width, height);
+        for (int x = 0; x < GetWidth(); x++) {
+            for (int y = 0; y < GetHeight(); y++) {
+                Machine machineAt = GetMachineAt(x, y);
                 if (machineAt == null) continue;
                 machineAt.GameUpdateTick();
                 // Pools are keyed by x + y, which groups cells on the same anti-diagonal. For
                 // example, (2,5) and (4,3) share pool 7.
                 machineAt.GenerateConveyorScaleMatrices(
-                        ConveyorScaleRenderer.GetPool(width + height),
+                        ConveyorScaleRenderer.GetPool(x + y),
                         forceIsolated: false);
             }
         }
@@ -356,9 +356,9 @@ public static class LevelInfo {
             independent.Reset();
         }
 
-        for (int width = 0; width < GetWidth(); width++) {
-            for (int height = 0; height < GetHeight(); height++) {
-                Machine machineAt = GetMachineAt(width, height);
+        for (int x = 0; x < GetWidth(); x++) {
+            for (int y = 0; y < GetHeight(); y++) {
+                Machine machineAt = GetMachineAt(x, y);
                 if (machineAt == null) continue;
                 machineAt.Reset();
             }
@@ -366,9 +366,9 @@ public static class LevelInfo {
     }
 
     public static void ClearMap() {
-        for (int width = 0; width < GetWidth(); width++) {
-            for (int height = 0; height < GetHeight(); height++) {
-                Machine machine = GetMachineAt(width, height);
+        for (int x = 0; x < GetWidth(); x++) {
+            for (int y = 0; y < GetHeight(); y++) {
+                Machine machine = GetMachineAt(x, y);
                 if (machine != null) machine.Destroy();
             }
         }
@@ -873,10 +873,10 @@ public static class LevelInfo {
             // and void floor read them.
             UpdateBackgroundForLevelSize();
             // The map is indexed [x][y], one list per column.
-            for (int width = 0; width < this.width; width++) {
+            for (int x = 0; x < this.width; x++) {
                 map.Add(new List<Machine>());
-                for (int height = 0; height < this.height; height++) {
-                    map[width].Add(null);
+                for (int y = 0; y < this.height; y++) {
+                    map[x].Add(null);
                 }
             }
 
