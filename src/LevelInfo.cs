@@ -576,7 +576,7 @@ public static class LevelInfo {
         // when a scene change ends this call early.
         Main.lastLoadedLevel = levelID;
         Main.lastLoadedLevelTimeTraveler = timeTraveler;
-        if (levelID == -1) {
+        if (levelID == CustomLevelId) {
             LevelBlueprint currentBlueprint = LevelEditor.LevelEditorInfo.currentLevelBlueprint;
             if (currentBlueprint == null)
                 throw new System.Exception($"No level is currently being edited.");
