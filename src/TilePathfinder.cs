@@ -113,39 +113,35 @@ public static class TilePathfinder
     static TileData PopTileWithLowestCost()
     {
         if (openCollection.Count == 0) return null;
-        TileData biggie = null;
-        Vector3Int bigKey = Vector3Int.zero;
+        TileData cheapest = null;
         foreach (Vector3Int key in openCollection.Keys)
         {
             TileData td = openCollection[key];
-            if (biggie == null || td.cost < biggie.cost)
+            if (cheapest == null || td.cost < cheapest.cost)
             {
-                biggie = td;
-                bigKey = key;
+                cheapest = td;
             }
         }
-        openCollection.Remove(biggie.position);
+        openCollection.Remove(cheapest.position);
 
-        return biggie;
+        return cheapest;
     }
 
     static TileData PopTileWithLowestDistanceFromTarget()
     {
         if (closeCollection.Count == 0) return null;
-        TileData smallie = null;
-        Vector3Int bigKey = Vector3Int.zero;
+        TileData closest = null;
         foreach (Vector3Int key in closeCollection.Keys)
         {
             TileData td = closeCollection[key];
-            if (smallie == null || td.distanceFromTarget < smallie.distanceFromTarget)
+            if (closest == null || td.distanceFromTarget < closest.distanceFromTarget)
             {
-                smallie = td;
-                bigKey = key;
+                closest = td;
             }
         }
-        closeCollection.Remove(smallie.position);
+        closeCollection.Remove(closest.position);
 
-        return smallie;
+        return closest;
     }
 
     /// <summary>
