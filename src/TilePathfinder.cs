@@ -58,23 +58,23 @@ public static class TilePathfinder
                 // machine is in the ignore list.
                 if (!LevelInfo.IsInBounds(neighborPosition) || (machine != null && !ignoredMachinesSet.Contains(machine))) continue;
                 TileData neighbor = new TileData(neighborPosition, current.depth + 1, targetPosition, current);
-                TileData other;
-                openCollection.TryGetValue(neighbor.position, out other);
+                TileData openEntry;
+                openCollection.TryGetValue(neighbor.position, out openEntry);
                 // Keep an open entry only when the new route is strictly cheaper; ties keep the
                 // earlier one.
-                if (other != null && other.cost <= neighbor.cost) continue;
+                if (openEntry != null && openEntry.cost <= neighbor.cost) continue;
 
-                TileData otherTwo = null;
-                closeCollection.TryGetValue(neighbor.position, out otherTwo);
-                if (otherTwo != null && otherTwo.cost <= neighbor.cost) continue;
+                TileData closedEntry = null;
+                closeCollection.TryGetValue(neighbor.position, out closedEntry);
+                if (closedEntry != null && closedEntry.cost <= neighbor.cost) continue;
 
                 openCollection[neighborPosition] = neighbor;
 
             }
 
-            TileData currentOther = null;
-            closeCollection.TryGetValue(current.position, out currentOther);
-            if (currentOther == null || current.cost < currentOther.cost)
+            TileData closedCurrent = null;
+            closeCollection.TryGetValue(current.position, out closedCurrent);
+            if (closedCurrent == null || current.cost < closedCurrent.cost)
                 closeCollection[current.position] = current;
                 
             
@@ -95,15 +95,15 @@ public static class TilePathfinder
     {
         if (tileData == null) return null;
         // depth counts steps from the start, so a path of depth 3 has 4 positions, start included.
-        Vector3Int[] poses = new Vector3Int[tileData.depth+1];
+        Vector3Int[] positions = new Vector3Int[tileData.depth+1];
         TileData runner = tileData;
         // Fill the array backwards along the parent chain, so index 0 is the start tile.
         for (int i = tileData.depth; i >= 0; i--)
         {
-            poses[i] = runner.position;
+            positions[i] = runner.position;
             runner = runner.parent;
         }
-        return poses;
+        return positions;
     }
 
     /// <summary>
@@ -164,10 +164,10 @@ public static class TilePathfinder
             this.position = position;
             this.parent = parent;
             depth = depthFromStart;
-            Vector3Int distanceFromTargetVector2 = TargetPosition - position;
+            Vector3Int offsetToTarget = TargetPosition - position;
             // Only x and y count; z is ignored. For example, target (5,2) from (1,4) gives 4 + 2 =
             // 6.
-            distanceFromTarget = Math.Abs(distanceFromTargetVector2.x) + Math.Abs(distanceFromTargetVector2.y);
+            distanceFromTarget = Math.Abs(offsetToTarget.x) + Math.Abs(offsetToTarget.y);
         }
     }
 }
