@@ -456,15 +456,15 @@ public static class LevelInfo {
                 // Tiles alternate by the parity of x + y, so (0,0) uses Floor and (1,0) uses
                 // Floor2.
                 Material mat = (x + y) % 2 == 0 ? floor : floor2;
-                GameObject obj = Utility.CreateQuadGameObject("Floor Tile", mat);
-                FlatColorIndexer.Apply(obj.GetComponent<Renderer>());
+                GameObject tile = Utility.CreateQuadGameObject("Floor Tile", mat);
+                FlatColorIndexer.Apply(tile.GetComponent<Renderer>());
 
-                Vector3 w = Utility.GridToWorld(x, y);
+                Vector3 worldPosition = Utility.GridToWorld(x, y);
                 // Only the z depth is overridden, so the floor sits at a fixed depth behind the
                 // grid.
-                obj.transform.position = new Vector3(w.x, w.y, VoidFloorZDepth);
+                tile.transform.position = new Vector3(worldPosition.x, worldPosition.y, VoidFloorZDepth);
 
-                obj.transform.SetParent(parent.transform, worldPositionStays: true);
+                tile.transform.SetParent(parent.transform, worldPositionStays: true);
             }
         }
         
