@@ -110,10 +110,10 @@ public static class Utility
         }
 
         public GameObject CreateBackgroundDecoration(bool inEditor) {
-            GameObject obj = new GameObject("Background Decoration Holder");
+            GameObject holder = new GameObject("Background Decoration Holder");
             GameObject background = CreateBackgroundDecoration(inEditor ? "EditorGridMaterial" : "GridMaterial");
-            background.transform.SetParent(obj.transform, true);
-            return obj;
+            background.transform.SetParent(holder.transform, true);
+            return holder;
         }
 
         private GameObject CreateBackgroundDecoration(string materialNameOrColor) {
