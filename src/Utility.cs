@@ -936,16 +936,14 @@ public static class Utility
         }
 
         string path = fileSelection[0];
-        string content = File.ReadAllText(path);
-        return content;
+        return File.ReadAllText(path);
     }
 
     public static string LoadFileFrom(string fileType) {
-        string[] path = StandaloneFileBrowser.OpenFilePanel("Load Level", "", fileType, false);
-        if (path == null || path.Length == 0) {
+        string[] fileSelection = StandaloneFileBrowser.OpenFilePanel("Load Level", "", fileType, false);
+        if (fileSelection == null || fileSelection.Length == 0) {
             return null;
         }
-        string content = File.ReadAllText(path[0]);
-        return content;
+        return File.ReadAllText(fileSelection[0]);
     }
 }
