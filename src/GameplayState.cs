@@ -97,9 +97,8 @@ public class DraggingMachineState : GameplayState
         else if(machineBeingDragged != null)
         {
             Vector3 pos = InputInfo.GetHoveredPosition();
-            float z = -0.5f;
  
-            MachineManager.MachineMover.AddMachine(machineBeingDragged, new Vector3(pos.x, pos.y, z));
+            MachineManager.MachineMover.AddMachine(machineBeingDragged, new Vector3(pos.x, pos.y, -0.5f));
         }
 
         else
@@ -324,7 +323,7 @@ public class EditConveyorState : GameplayState
                 SetDirectionMachine.GetMachineType() == MachineManager.MachineType.CONVEYOR)
             {
                 Direction direction = Direction.GetDirectionTo(
-                    (Vector3) PreviousPosition, (Vector3) CurrentPosition
+                    PreviousPosition, CurrentPosition
                 );
                 
                 SetDirectionMachine.SetDirection(direction);
@@ -338,7 +337,7 @@ public class EditConveyorState : GameplayState
         if(ExistingMachine == null && LevelInfo.CanPlace(MachineManager.MachineType.CONVEYOR, CurrentPosition.x, CurrentPosition.y))
         {
             Direction direction = Direction.GetDirectionTo(
-                (Vector3) PreviousPosition, (Vector3) CurrentPosition
+                PreviousPosition, CurrentPosition
             );
 
             ExistingMachine = SafelyPlaceMachine(
@@ -606,7 +605,7 @@ public class AdvancedConveyorState : GameplayState
             if(i > 0)
             {
                 MachineManager.Machine previousMachine = this.addedMachines[i-1];
-                Direction dir = Direction.GetDirectionTo((Vector3)path[i-1], (Vector3)path[i]);
+                Direction dir = Direction.GetDirectionTo(path[i-1], path[i]);
                 previousMachine.SetDirection(dir);
             }
             
@@ -615,7 +614,7 @@ public class AdvancedConveyorState : GameplayState
             // If the path stops short of the cursor, the last conveyor points toward the cursor
             // instead of the clicked quadrant.
             if(i == path.Length - 1 && path[path.Length - 1] != Finish)
-                placementDir = Direction.GetDirectionTo((Vector3)path[i], (Vector3)Finish);
+                placementDir = Direction.GetDirectionTo(path[i], Finish);
 
             AdvancedConveyorState.SafelyPlaceMachine(MachineManager.MachineType.CONVEYOR, placementDir, path[i]);
             this.addedMachines.Add(LevelInfo.GetMachineAt(path[i]));
