@@ -156,8 +156,8 @@ public class DraggingMachineState : GameplayState
         {
             for(int j = 0; j < machine.GetHeight(); j++)
             {                
-                Vector3Int targetTile = new(TargetTile.x + i, TargetTile.y + j, 0);
-                MachineManager.Machine TargetMachine = LevelInfo.GetMachineAt(targetTile);
+                Vector3Int footprintTile = new(TargetTile.x + i, TargetTile.y + j, 0);
+                MachineManager.Machine TargetMachine = LevelInfo.GetMachineAt(footprintTile);
 
                 if(TargetMachine == null) continue;
                 else if(TargetMachine.GetMachineType() == MachineManager.MachineType.CONVEYOR)
