@@ -96,33 +96,33 @@ public static class InputInfo
     /// </summary>
     public static Vector3Int[] GetLineFromLastFrame()
     {
-        List<Vector3Int> arrayList = new List<Vector3Int>();
-        Vector3Int otherVect = hoveredTile - hoveredTileLastFrame;
-        Vector3Int deltaVector = hoveredTileLastFrame;
-        arrayList.Add(hoveredTileLastFrame);
-        while (Math.Abs(otherVect.x) > 0 || Math.Abs(otherVect.y) > 0)
+        List<Vector3Int> tiles = new List<Vector3Int>();
+        Vector3Int remaining = hoveredTile - hoveredTileLastFrame;
+        Vector3Int currentTile = hoveredTileLastFrame;
+        tiles.Add(hoveredTileLastFrame);
+        while (Math.Abs(remaining.x) > 0 || Math.Abs(remaining.y) > 0)
         {
             Vector3Int DirectionVector;
-            if (Math.Abs(otherVect.x) > Math.Abs(otherVect.y))
+            if (Math.Abs(remaining.x) > Math.Abs(remaining.y))
             {
-                int sign = Math.Sign(otherVect.x);
+                int sign = Math.Sign(remaining.x);
                 DirectionVector = new Vector3Int(sign, 0);
-                otherVect.x -= sign;
+                remaining.x -= sign;
             }
             else
             {
-                int sign = Math.Sign(otherVect.y);
+                int sign = Math.Sign(remaining.y);
                 DirectionVector = new Vector3Int(0, sign);
-                otherVect.y -= sign;
+                remaining.y -= sign;
             }
 
-            deltaVector = deltaVector + DirectionVector;
-            arrayList.Add(deltaVector);
+            currentTile = currentTile + DirectionVector;
+            tiles.Add(currentTile);
             
         }
 
 
-        return arrayList.ToArray();
+        return tiles.ToArray();
     }
 
     static void SetHoveredTileLastFrame(Vector3 newHoveredTileLastFrameFloat, Vector3Int newHoveredTileLastFrame)
