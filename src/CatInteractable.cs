@@ -60,8 +60,8 @@ public class CatInteractable : InteractableElement
     static int HashPosition(Vector3 position)
     {
         // Quantize to ~1cm so float noise on slightly-different positions doesn't shift the pitch.
-        int xq = (int)Mathf.RoundToInt(position.x * 100f);
-        int yq = (int)Mathf.RoundToInt(position.y * 100f);
+        int xq = Mathf.RoundToInt(position.x * 100f);
+        int yq = Mathf.RoundToInt(position.y * 100f);
         unchecked
         {
             // The unchecked block lets the multiply and xor mixing wrap on overflow instead of
