@@ -90,7 +90,7 @@ public static class LevelEditorPalette
         panelRect.anchoredPosition = new Vector2(-LevelEditorUILayout.RightMargin, -startY);
 
         Image panelBackground = panel.AddComponent<Image>();
-        panelBackground.color = new Color(0f, 0f, 0f, 0.55f);
+        panelBackground.color = new Color(0f, 0f, 0f, LevelEditorUILayout.PanelBackgroundAlpha);
 
         Transform content = LevelEditorUILayout.BuildPanelWithHeader(panel, "Machines", gridHeight);
 

@@ -40,7 +40,7 @@ public static class LevelSizeControls
         panelRect.anchoredPosition = new Vector2(-LevelEditorUILayout.RightMargin, -LevelEditorUILayout.TopMargin);
 
         Image panelBackground = panelObject.AddComponent<Image>();
-        panelBackground.color = new Color(0f, 0f, 0f, 0.55f);
+        panelBackground.color = new Color(0f, 0f, 0f, LevelEditorUILayout.PanelBackgroundAlpha);
 
         Transform content = LevelEditorUILayout.BuildPanelWithHeader(panelObject, "Level Settings", PanelHeight);
 
