@@ -153,17 +153,17 @@ public static class LevelEditorUILayout
     /// to leave it blank for now.</param>
     public static Image BuildToolIconSlot(GameObject slotObject, Sprite iconSprite)
     {
-        Image screenImage = slotObject.GetComponent<Image>();
+        Image slotImage = slotObject.GetComponent<Image>();
         // A GameObject can hold only one Graphic, so an existing Image is reused here.
-        if (screenImage == null)
+        if (slotImage == null)
         {
-            screenImage = slotObject.AddComponent<Image>();
+            slotImage = slotObject.AddComponent<Image>();
         }
 
         // The slot's own Image stays transparent; it is kept so the slot has a surface that
         // receives clicks.
-        screenImage.color = UnselectedHighlightColor;
-        screenImage.sprite = null;
+        slotImage.color = UnselectedHighlightColor;
+        slotImage.sprite = null;
 
         GameObject highlightObject = new GameObject("SelectedCircle", typeof(RectTransform));
         highlightObject.transform.SetParent(slotObject.transform, false);
