@@ -129,7 +129,7 @@ public class LevelEditor : MonoBehaviour
                 float buttonX = 8f + gridColumn * 72f;
                 float buttonY = -(8f + gridRow * 72f);
                 buttonRect.anchoredPosition = new Vector2(buttonX, buttonY);
-                buttonRect.sizeDelta = new Vector2(64f, 64f);
+                buttonRect.sizeDelta = new Vector2(LevelEditorUILayout.GridButtonSize, LevelEditorUILayout.GridButtonSize);
                 this.buttonImage = LevelEditorUILayout.BuildToolIconSlot(buttonObject, iconSprite);
                 this.button.targetGraphic = this.buttonImage;
             }
@@ -191,20 +191,20 @@ public class LevelEditor : MonoBehaviour
             panelRect.anchorMin = new Vector2(1f, 1f);
             panelRect.anchorMax = new Vector2(1f, 1f);
             panelRect.pivot = new Vector2(1f, 1f);
-            panelRect.anchoredPosition = new Vector2(-12f, -startY);
+            panelRect.anchoredPosition = new Vector2(-LevelEditorUILayout.RightMargin, -startY);
 
             Transform container = LevelEditorUILayout.BuildPanelWithHeader(panel, "Tools", panelHeight);
             for (int i = 0; i < GridTools.Length; i++)
             {
                 // Four tools per row: index 5 lands at column 1, row 1.
-                GridTools[i].InstanceStart(container, i % 4, i / 4);
+                GridTools[i].InstanceStart(container, i % LevelEditorUILayout.GridColumns, i / LevelEditorUILayout.GridColumns);
             }
             QUIT.InstanceStart(null, 0, 0); // Stays pinned in the corner by UpdateVisualPosition, not part of any grid.
             SelectTool(BRUSH);
 
-            // The 26 pixels presumably leave room for the panel's header, and 10 pixels of spacing
-            // follow, so the next panel starts below this one.
-            return startY + 26f + panelHeight + 10f;
+            // HeaderHeight leaves room for the panel's header, and PanelGap of spacing
+            // follows, so the next panel starts below this one.
+            return startY + LevelEditorUILayout.HeaderHeight + panelHeight + LevelEditorUILayout.PanelGap;
         }
 
         public static void Update()
