@@ -1238,7 +1238,7 @@ public class LevelEditor : MonoBehaviour
         // These flags are reset before Gameplay loads so that scene resolves the level the normal
         // way instead of as an editor playtest.
         LevelInfo.editorLevelLoad = false;            // back to SaveFile/custom-folder resolution from now on
-        Main.lastLoadedLevel = -1;                    // force a fresh lock/type decision in GamePlay()
+        Main.lastLoadedLevel = LevelInfo.CustomLevelId; // force a fresh lock/type decision in GamePlay()
         Main.lastLoadedLevelTimeTraveler = true;
         yield return SceneManager.LoadSceneAsync("Gameplay", LoadSceneMode.Single);
 
@@ -1253,7 +1253,7 @@ public class LevelEditor : MonoBehaviour
         yield return new WaitForSeconds(0.25f);
         MainlineThumbnailGenerator.ExitPhotoMode();
         // Reset after the capture so the next gameplay entry makes a fresh load decision.
-        Main.lastLoadedLevel = -999;
+        Main.lastLoadedLevel = Main.NoLevelSelected;
         // Custom levels stop here; only mainline thumbnails get the blurred copy.
         if (!isMainline)
         {

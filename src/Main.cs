@@ -36,7 +36,7 @@ public class Main : MonoBehaviour
     {
         // A level index of -1 marks a custom level, which sends quit back to the custom level
         // menu.
-        return lastLoadedLevel == -1;
+        return lastLoadedLevel == LevelInfo.CustomLevelId;
     }
 
     public static bool IsPocketInstance = false;
