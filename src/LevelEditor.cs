@@ -1248,9 +1248,9 @@ public class LevelEditor : MonoBehaviour
         MainlineThumbnailGenerator.EnterPhotoMode();
         // The short waits on either side of the capture let photo mode settle before the shot and
         // let the file write finish before photo mode is left.
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(MainlineThumbnailGenerator.SettleSeconds);
         yield return LevelScreenshotter.CaptureFromCamera(Camera.main, outputPath);
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(MainlineThumbnailGenerator.SettleSeconds);
         MainlineThumbnailGenerator.ExitPhotoMode();
         // Reset after the capture so the next gameplay entry makes a fresh load decision.
         Main.lastLoadedLevel = Main.NoLevelSelected;
@@ -1260,7 +1260,7 @@ public class LevelEditor : MonoBehaviour
             yield break;
         }
         string blurredPath = MainlineThumbnailGenerator.GetBlurredPath(outputPath);
-        GaussianBlur.CreateBlurredCopy(outputPath, blurredPath, 44);
+        GaussianBlur.CreateBlurredCopy(outputPath, blurredPath, MainlineThumbnailGenerator.LockedBlurRadius);
     }
 
     // Per-frame input handling: the Quit key, tool updates, popup positions
