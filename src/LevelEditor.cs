@@ -1091,11 +1091,11 @@ public class LevelEditor : MonoBehaviour
         newHeight = Mathf.Clamp(newHeight, MinLevelSize, MaxLevelSize);
         // Level Editor field level info
         Rectangle playArea = LevelInfo.GetBoundingBoxes()[0];
-        int playAreaWidth = newWidth - 1;
-        int playAreaHeight = newHeight - 1;
+        int newX2 = newWidth - 1;
+        int newY2 = newHeight - 1;
         // Level Info field level info
-        LevelInfo.GrowGridTo(playAreaWidth + 1, playAreaHeight + 1);
-        Rectangle targetPlayArea = new Rectangle(playArea.x1, playArea.y1, playAreaWidth, playAreaHeight);
+        LevelInfo.GrowGridTo(newX2 + 1, newY2 + 1);
+        Rectangle targetPlayArea = new Rectangle(playArea.x1, playArea.y1, newX2, newY2);
 
         // Only machines that fit the old area but not the new one are removed. A multi-tile
         // machine is dropped as soon as any of its tiles falls outside.
@@ -1108,8 +1108,8 @@ public class LevelEditor : MonoBehaviour
         }
 
         // Level Editor field level info
-        playArea.x2 = playAreaWidth; //x2
-        playArea.y2 = playAreaHeight; //y2
+        playArea.x2 = newX2; //x2
+        playArea.y2 = newY2; //y2
         // The centering extent never drops below 9, so a board smaller than 9x9 keeps the same
         // framing as a 9x9 one.
         int centeringWidth = Math.Max(playArea.x2 + 1, 9);
