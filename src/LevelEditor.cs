@@ -1112,8 +1112,8 @@ public class LevelEditor : MonoBehaviour
         playArea.y2 = newY2; //y2
         // The centering extent never drops below 9, so a board smaller than 9x9 keeps the same
         // framing as a 9x9 one.
-        int centeringWidth = Math.Max(playArea.x2 + 1, 9);
-        int centeringHeight = Math.Max(playArea.y2 + 1, 9);
+        int centeringWidth = Math.Max(playArea.x2 + 1, LevelInfo.StandardLevelSize);
+        int centeringHeight = Math.Max(playArea.y2 + 1, LevelInfo.StandardLevelSize);
         // Level Info field level info
         LevelInfo.SetCenteringExtent(centeringWidth, centeringHeight);
         // Update all things that say where they should go.
