@@ -812,18 +812,18 @@ public class LevelEditor : MonoBehaviour
             buttonConfirm.onClick.AddListener(() =>
             {
                 string[] lines = inputField.text.Split('\n');
-                var vs = new System.Text.StringBuilder();
+                var jsonBody = new System.Text.StringBuilder();
                 // Commas are put back between lines, except after a line that opens an array and
                 // before a line that closes one, so "[" and "]" lines keep valid JSON.
                 for (var i = 0; i < lines.Length; i++)
                 {
-                    vs.Append(lines[i]);
+                    jsonBody.Append(lines[i]);
                     var isLast = i == lines.Length - 1;
                     var isArrayStart = lines[i].TrimEnd().EndsWith("[");
                     var isArrayEnd = !isLast && lines[i + 1].TrimStart().StartsWith("]");
-                    if (!isLast && !isArrayStart && !isArrayEnd) vs.Append(",");
+                    if (!isLast && !isArrayStart && !isArrayEnd) jsonBody.Append(",");
                 }
-                tool.UIEvent(this, "{" + vs.ToString() + "}"); // add hidden values in UIEvent method
+                tool.UIEvent(this, "{" + jsonBody.ToString() + "}"); // add hidden values in UIEvent method
                 tool.Blur();
             });
             buttonCancel.onClick.AddListener(() =>
