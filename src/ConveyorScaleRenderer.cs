@@ -87,7 +87,7 @@ public static class ConveyorScaleRenderer
     {
         foreach (var scaleListGroup in ScaleListGroups)
         {
-            scaleListGroup.insideOffset = 0;
+            scaleListGroup.nextListIndex = 0;
         }
         
         foreach (var scaleListGroupPool in ScaleListGroupPools)
@@ -168,22 +168,22 @@ public static class ConveyorScaleRenderer
 
     public class ScaleListGroup
     {
-        private List<ScaleList> scaleListGroup = new List<ScaleList>();
+        private List<ScaleList> scaleLists = new List<ScaleList>();
 
-        public int insideOffset;
+        public int nextListIndex;
 
         public ScaleListGroup(ScaleList scaleList1, ScaleList scaleList2)
         {
-            scaleListGroup.Add(scaleList1);
-            scaleListGroup.Add(scaleList2);
+            scaleLists.Add(scaleList1);
+            scaleLists.Add(scaleList2);
         }
 
         public void Add(Vector2 tile, Vector2 startOffset, Vector2 endOffset, float sizeMultiplier = 1, float pivotT = 0f, float zBias = 0f)
         {
-            scaleListGroup[insideOffset].Add(tile, startOffset, endOffset, sizeMultiplier, pivotT, zBias);
-            insideOffset++;
+            scaleLists[nextListIndex].Add(tile, startOffset, endOffset, sizeMultiplier, pivotT, zBias);
+            nextListIndex++;
             // Alternates between 0 and 1, so consecutive adds go to the two lists in turn.
-            insideOffset %= 2;
+            nextListIndex %= 2;
         }
     }
 
