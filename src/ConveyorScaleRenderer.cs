@@ -296,9 +296,9 @@ public static class ConveyorScaleRenderer
 
             Vector3 pivot = Vector3.Lerp(start, end, pivotT);
 
-            Vector3 s0 = new Vector3(100f, 100f, 100f);
-            tails.Add(Matrix4x4.TRS(ShrinkToward(pivot, start, sizeMultiplier), rotation, s0 * sizeMultiplier));
-            tips.Add(Matrix4x4.TRS(ShrinkToward(pivot, end, sizeMultiplier), rotation, s0 * sizeMultiplier));
+            Vector3 baseScale = new Vector3(100f, 100f, 100f);
+            tails.Add(Matrix4x4.TRS(ShrinkToward(pivot, start, sizeMultiplier), rotation, baseScale * sizeMultiplier));
+            tips.Add(Matrix4x4.TRS(ShrinkToward(pivot, end, sizeMultiplier), rotation, baseScale * sizeMultiplier));
 
             const float tailLength = 0.2f;
             const float visualBodyLength = 0.8f;
