@@ -53,18 +53,18 @@ public static class GaussianBlur{
             }
         }
 
-        Texture2D potentialResult = new Texture2D(width, height, TextureFormat.RGBA32, false);
-        potentialResult.SetPixels(output); potentialResult.Apply();
-        return potentialResult;
+        Texture2D result = new Texture2D(width, height, TextureFormat.RGBA32, false);
+        result.SetPixels(output); result.Apply();
+        return result;
     }
 
     static float[] BuildKernel(int radius, float sigma) {
         // Kernel size is 2*radius+1, e.g. 7 weights for radius 3, indexed by k + radius.
         int size = (radius * 2) + 1; float[] kernel = new float[size];
         float runningSum = 0f;
-        float exponent = 2f * sigma * sigma;
+        float twoSigmaSquared = 2f * sigma * sigma;
         for (int k = -radius; k <= radius; k++) {
-            float weight = Mathf.Exp(-(k * k) / exponent);
+            float weight = Mathf.Exp(-(k * k) / twoSigmaSquared);
             kernel[k + radius] = weight; runningSum += weight;
         }
         // Normalising so the weights sum to 1 keeps overall brightness and alpha unchanged.
