@@ -448,9 +448,9 @@ public static class FloorHighlightRenderer
         var worldPos = GetAnimatedPosition(Utility.GridToWorld(hoveredTile), decal, out var artDecal);
         // The move and drawing art are drawn without rotation and at the tile's own depth; only
         // the arrow art turns and is offset.
-        bool drawRotationOnOuter = artDecal == _moveDecal || artDecal == _drawingDecal;
-        float artAngle = drawRotationOnOuter ? 0f : angle;
-        float artZOffset = drawRotationOnOuter ? 0f : InnerDecalHeight;
+        bool isUnrotatedArt = artDecal == _moveDecal || artDecal == _drawingDecal;
+        float artAngle = isUnrotatedArt ? 0f : angle;
+        float artZOffset = isUnrotatedArt ? 0f : InnerDecalHeight;
         var artMatrix = Matrix4x4.TRS(
             new Vector3(worldPos.x, worldPos.y, worldPos.z + artZOffset),
             Quaternion.identity * Quaternion.Euler(0f, 0f, artAngle),
