@@ -162,10 +162,10 @@ public static class FloorHighlightRenderer
         }
 
         // The guard keeps a zero duration from dividing by zero and finishes the ease at once.
-        float floatT = _animDuration <= 0f ? 1f : Mathf.Clamp01((Time.time - _animStartTime) / _animDuration);
-        float smoothedFloatT = Mathf.SmoothStep(0f, 1f, floatT);
-        _displayedAngle = Mathf.Lerp(_animStartAngle, _animTargetAngle, smoothedFloatT);
-        if (floatT >= 1f)
+        float t = _animDuration <= 0f ? 1f : Mathf.Clamp01((Time.time - _animStartTime) / _animDuration);
+        float smoothedT = Mathf.SmoothStep(0f, 1f, t);
+        _displayedAngle = Mathf.Lerp(_animStartAngle, _animTargetAngle, smoothedT);
+        if (t >= 1f)
         {
             // Once the ease is done, the angle is wrapped back into 0..360, so repeated
             // same-direction turns (370, 730, ...) never grow without bound.
@@ -205,12 +205,12 @@ public static class FloorHighlightRenderer
             _posAnimEndDecal = targetDecal;
         }
 
-        float floatT = Mathf.Clamp01((Time.time - _posAnimStartTime) / PositionEaseDuration);
-        float smoothedFloatT = Mathf.SmoothStep(0f, 1f, floatT);
-        _displayedPos = Vector3.Lerp(_posAnimStartPos, _posAnimTargetPos, smoothedFloatT);
+        float t = Mathf.Clamp01((Time.time - _posAnimStartTime) / PositionEaseDuration);
+        float smoothedT = Mathf.SmoothStep(0f, 1f, t);
+        _displayedPos = Vector3.Lerp(_posAnimStartPos, _posAnimTargetPos, smoothedT);
 
         // The art swaps halfway through the ease, e.g. after 0.03 of the 0.06 seconds.
-        artDecal = floatT < 0.5f ? _posAnimStartDecal : _posAnimEndDecal;
+        artDecal = t < 0.5f ? _posAnimStartDecal : _posAnimEndDecal;
         _currentArtDecal = artDecal;
         return _displayedPos;
     }
