@@ -116,16 +116,16 @@ public static class PhotoboothUtility
 
         // The square's side is the larger of the box's sides; a 100x60 box gives a 100-pixel
         // square.
-        int outputResolution = Mathf.Max(maxX - minX + 1, maxY - minY + 1);
+        int trimSize = Mathf.Max(maxX - minX + 1, maxY - minY + 1);
         float contentCenterX = (minX + maxX + 1f) / 2f;
         float contentCenterY = (minY + maxY + 1f) / 2f;
         // The clamp keeps the square inside the image, so a subject near an edge is no longer
         // centered.
-        int trimX = Mathf.Clamp(Mathf.RoundToInt(contentCenterX - outputResolution / 2f), 0, width - outputResolution);
-        int trimY = Mathf.Clamp(Mathf.RoundToInt(contentCenterY - outputResolution / 2f), 0, height - outputResolution);
+        int trimX = Mathf.Clamp(Mathf.RoundToInt(contentCenterX - trimSize / 2f), 0, width - trimSize);
+        int trimY = Mathf.Clamp(Mathf.RoundToInt(contentCenterY - trimSize / 2f), 0, height - trimSize);
 
-        Texture2D trimmed = new Texture2D(outputResolution, outputResolution, TextureFormat.RGBA32, false);
-        trimmed.SetPixels(texture.GetPixels(trimX, trimY, outputResolution, outputResolution));
+        Texture2D trimmed = new Texture2D(trimSize, trimSize, TextureFormat.RGBA32, false);
+        trimmed.SetPixels(texture.GetPixels(trimX, trimY, trimSize, trimSize));
         trimmed.Apply();
         return trimmed;
     }
@@ -142,9 +142,9 @@ public static class PhotoboothUtility
         {
             Color32 pixel = pixels[i];
             float dr = (pixel.r - background.r) / 255f;
-            float dgg = (pixel.g - background.g) / 255f;
+            float dg = (pixel.g - background.g) / 255f;
             float db = (pixel.b - background.b) / 255f;
-            distances[i] = Mathf.Sqrt(dr * dr + dgg * dgg + db * db);
+            distances[i] = Mathf.Sqrt(dr * dr + dg * dg + db * db);
         }
 
         bool[] isBackground = new bool[pixels.Length];
