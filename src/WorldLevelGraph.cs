@@ -55,9 +55,9 @@ public partial class WorldLevelGraph : MonoBehaviour
             LevelInfo.LevelBlueprint level = LevelInfo.LevelBlueprint.UnserializeLevel(node.levelID);
             node.SetTitle(label, level?.name); // name is null only in case there is a missing level.
 
-            string levelIDToName = LevelInfo.GetLevelName(node.levelID);
-            Sprite thumbnail = Resources.Load<Sprite>("Levels/Thumbnails/" + levelIDToName);
-            Sprite blurred = Resources.Load<Sprite>("Levels/Thumbnails/" + levelIDToName + " - Blurred");
+            string levelName = LevelInfo.GetLevelName(node.levelID);
+            Sprite thumbnail = Resources.Load<Sprite>("Levels/Thumbnails/" + levelName);
+            Sprite blurred = Resources.Load<Sprite>("Levels/Thumbnails/" + levelName + " - Blurred");
             node.SetPicture(thumbnail, blurred);
         }
 
@@ -235,11 +235,11 @@ public partial class WorldLevelGraph : MonoBehaviour
         // The start node is numbered 1; e.g. start A linking to B then C gives A=1, B=2, C=3.
         LevelNode current = nodes.FirstOrDefault(node => node != null && node.alwaysUnlocked);
         LevelNode previous = null;
-        int numLabel = 1;
+        int nextPosition = 1;
         // Stops at a revisit, so a loop in the links can't run forever.
         while (current != null && !position.ContainsKey(current))
         {
-            position[current] = numLabel++;
+            position[current] = nextPosition++;
             // Skipping only the previous node means the walk follows each node's first listed
             // other link; list order in ConnectedNodes decides the chain.
             LevelNode next = current.ConnectedNodes.FirstOrDefault(node => node != null && node != previous);
