@@ -6,7 +6,7 @@ using UnityEngine;
 /// Builds the map from existing `LevelNode` components, positions are set in the Unity editor.
 /// Connectors are drawn at scene start between each pair of linked nodes.
 /// Camera pan is done via `LevelSelectCameraPan`.
-public partial class WorldLevelGraph : MonoBehaviour
+public class WorldLevelGraph : MonoBehaviour
 {
     /// <summary>
     /// Read once and reset to NoLevel on arrival, so a later reopening of the map restores the
