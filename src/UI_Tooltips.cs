@@ -75,7 +75,7 @@ public static class TooltipManager
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         // 32767 is the highest sorting order, keeping the tooltip above every other overlay
         // canvas.
-        canvas.sortingOrder = 32767;
+        canvas.sortingOrder = short.MaxValue;
         go.AddComponent<CanvasScaler>();
 
         GameObject panel = new GameObject("TooltipPanel");
