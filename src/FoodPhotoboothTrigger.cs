@@ -20,14 +20,14 @@ public class FoodPhotoboothTrigger : MonoBehaviour {
     /// </summary>
     IEnumerator RunAndCleanUp(GameObject host) {
         Debug.Log("FoodPhotobooth: Starting - capturing all items to " + OutputFolder + "...");
-        yield return CaptureAllAndImport();
+        yield return CaptureAll();
 
         // cleans-up on finish
         Destroy(host); 
         Debug.Log("FoodPhotobooth: Finished.");
     }
 
-    IEnumerator CaptureAllAndImport() {
+    IEnumerator CaptureAll() {
         // The written paths are collected but not used after the capture finishes.
         var writtenPaths = new List<string>();
         yield return FoodPhotobooth.CaptureAll(OutputFolder, writtenPaths);

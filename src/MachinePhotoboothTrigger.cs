@@ -21,12 +21,12 @@ public class MachinePhotoboothTrigger : MonoBehaviour
     IEnumerator RunAndCleanUp(GameObject host)
     {
         Debug.Log("MachinePhotobooth: Starting - capturing all machines to " + OutputFolder + "...");
-        yield return CaptureAllAndImport();
+        yield return CaptureAll();
         Destroy(host);
         Debug.Log("MachinePhotobooth: Finished.");
     }
 
-    IEnumerator CaptureAllAndImport()
+    IEnumerator CaptureAll()
     {
         // Collects the path of every PNG that was written.
         List<string> writtenPaths = new List<string>();

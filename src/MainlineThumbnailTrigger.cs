@@ -22,12 +22,12 @@ public class MainlineThumbnailTrigger : MonoBehaviour
     IEnumerator RunAndCleanUp(GameObject host)
     {
         Debug.Log("MainlineThumbnailGenerator: Starting - capturing every mainline level's thumbnail to " + OutputFolder + "...");
-        yield return CaptureAllAndImport();
+        yield return CaptureAll();
         Destroy(host);
         Debug.Log("MainlineThumbnailGenerator: Finished.");
     }
 
-    IEnumerator CaptureAllAndImport()
+    IEnumerator CaptureAll()
     {
         Directory.CreateDirectory(OutputFolder);
         // The scene name is stored now because each capture replaces the active scene.
