@@ -124,7 +124,7 @@ public static class FoodPhotobooth {
         }
 
         // centers the camera on the model's visible bounds.
-        Bounds visibleBounds = PhotoboothUtility.GetVisibleBounds(food.Find("Models").gameObject)  ;
+        Bounds visibleBounds = PhotoboothUtility.GetVisibleBounds(food.Find("Models").gameObject);
         if (cameraPivot != null) {
             Vector3 currentPosition = cameraPivot.position;
             // Only z follows the bounds center; the view is recentred vertically on the model.
